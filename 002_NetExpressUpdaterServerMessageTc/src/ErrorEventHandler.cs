@@ -1,0 +1,7 @@
+using System;
+using System.ServiceProcess;
+
+namespace NetExpressUpdaterServerMessage.Tcp
+{
+    public delegate void InstaladorFinalizadoEventHandler(object sender, EventArgs e);
+}
