@@ -53,7 +53,7 @@ namespace NetExpressUpdaterServerMessage.Tcp
         {
             SLogInfo log = new SLogInfo(NetExpressUpdaterLogger.Instance, this);
             log.Funcao = "Verificar";
-            log.Log("Verificando a situação do serviço.", SLogLevel.Information);
+            log.Log("Verificando a situação do serviço.", SLogLevel.INFO);
 
             byte[] lenMsg = new byte[4];
             clientStream.Read(lenMsg, 0, 4);
@@ -95,7 +95,7 @@ namespace NetExpressUpdaterServerMessage.Tcp
 
                     this.instalador = data;
 
-                    log.Log("Iniciando a thread de execução dos instaladores.", SLogLevel.Debug);
+                    log.Log("Iniciando a thread de execução dos instaladores.", SLogLevel.DEBUG);
                     Thread thread = new Thread(new ThreadStart(this.ExecutarInstalador));
                     thread.Start();
                 }
@@ -131,14 +131,14 @@ namespace NetExpressUpdaterServerMessage.Tcp
         private Boolean IniciarServico()
         {
             SLogInfo log = new SLogInfo(NetExpressUpdaterLogger.Instance, this) { Funcao = "Escutar" };
-            log.Log("Iniciando o processo de comunicação.", SLogLevel.Information);
+            log.Log("Iniciando o processo de comunicação.", SLogLevel.INFO);
 
             try
             {
                 ServiceController sc = new ServiceController(serviceName);
                 if (sc.Status == ServiceControllerStatus.Stopped)
                 {
-                    log.Log("O serviço está parado... tentando iniciar o serviço.", SLogLevel.Debug);
+                    log.Log("O serviço está parado... tentando iniciar o serviço.", SLogLevel.DEBUG);
                     sc.Start();
                     sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
                 }
@@ -153,34 +153,34 @@ namespace NetExpressUpdaterServerMessage.Tcp
         private StartupType GetServiseStatus()
         {
             SLogInfo log = new SLogInfo(NetExpressUpdaterLogger.Instance, this) { Funcao = "GetServiseStatus" };
-            log.Log("Buscando o status do serviço do Componente de Segurança.", SLogLevel.Information);
+            log.Log("Buscando o status do serviço do Componente de Segurança.", SLogLevel.INFO);
 
             StartupType status = StartupType.UNKNOWN;
             try
             {
-                log.Log("Acessando a chave do registro.", SLogLevel.Debug);
+                log.Log("Acessando a chave do registro.", SLogLevel.DEBUG);
                 RegistryKey subKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\" + this.serviceName);
 
-                log.Log("Verificando a configuração.", SLogLevel.Debug);
+                log.Log("Verificando a configuração.", SLogLevel.DEBUG);
                 Int32 value = (Int32)subKey.GetValue("Start");
                 switch (value)
                 {
-                    case 0x00: log.Log("Valor da chave: BOOT", SLogLevel.Debug);
+                    case 0x00: log.Log("Valor da chave: BOOT", SLogLevel.DEBUG);
                         status = StartupType.BOOT;
                         break;
-                    case 0x01: log.Log("Valor da chave: SYSTEM", SLogLevel.Debug);
+                    case 0x01: log.Log("Valor da chave: SYSTEM", SLogLevel.DEBUG);
                         status = StartupType.SYSTEM;
                         break;
-                    case 0x02: log.Log("Valor da chave: AUTOMATIC", SLogLevel.Debug);
+                    case 0x02: log.Log("Valor da chave: AUTOMATIC", SLogLevel.DEBUG);
                         status = StartupType.AUTOMATIC;
                         break;
-                    case 0x03: log.Log("Valor da chave: MANUAL", SLogLevel.Debug);
+                    case 0x03: log.Log("Valor da chave: MANUAL", SLogLevel.DEBUG);
                         status = StartupType.MANUAL;
                         break;
-                    case 0x04: log.Log("Valor da chave: DISABLED", SLogLevel.Debug);
+                    case 0x04: log.Log("Valor da chave: DISABLED", SLogLevel.DEBUG);
                         status = StartupType.DISABLED;
                         break;
-                    default: log.Log("Valor da chave: UNKNOWN", SLogLevel.Debug);
+                    default: log.Log("Valor da chave: UNKNOWN", SLogLevel.DEBUG);
                         status = StartupType.UNKNOWN;
                         break;
                 }
@@ -189,12 +189,12 @@ namespace NetExpressUpdaterServerMessage.Tcp
             }
             catch (System.Security.SecurityException ex)
             {
-                log.Log("Valor da chave: UNKNOWN", SLogLevel.Critical, ex);
+                log.Log("Valor da chave: UNKNOWN", SLogLevel.FATAL, ex);
                 return StartupType.UNKNOWN;
             }
             catch (Exception ex)
             {
-                log.Log("Valor da chave: UNKNOWN", SLogLevel.Critical, ex);
+                log.Log("Valor da chave: UNKNOWN", SLogLevel.FATAL, ex);
                 return StartupType.UNKNOWN;
             }
         }
@@ -203,8 +203,8 @@ namespace NetExpressUpdaterServerMessage.Tcp
         private void ExecutarInstalador()
         {
             SLogInfo log = new SLogInfo(NetExpressUpdaterLogger.Instance, this) { Funcao = "ExecutarInstalador" };
-            log.Log("Executando a instalação.", SLogLevel.Information);
-            log.Log("Chamando a execução do instalador \"" + this.instalador.Caminho + "\".", SLogLevel.Debug);
+            log.Log("Executando a instalação.", SLogLevel.INFO);
+            log.Log("Chamando a execução do instalador \"" + this.instalador.Caminho + "\".", SLogLevel.DEBUG);
             ServidorMensagemFeedback.Instance.ExecutarInstalador(this.instalador);
         }
     }

@@ -6,6 +6,7 @@ using Microsoft.Win32;
 using NetExpressUpdaterUtil.Comm.Data;
 using NetExpressUpdaterUtil.Log;
 using LorneDex;
+using LorneDex.Logger;
 using System.Windows.Forms;
 using NetExpressUpdaterServerMessage.Utils;
 using Embedded;
@@ -152,9 +153,9 @@ namespace NetExpressUpdaterUtil.Utils
 
         private void CreateOrDeleteMozillaJavaRuntimes()
         {
-            LogInfo jLog = new LogInfo(NetExpressUpdaterLogger.Instance, this);
+            SLogInfo jLog = new SLogInfo(NetExpressUpdaterLogger.Instance, this);
             jLog.Funcao = ResourceStrings.ReadString(3974);
-            jLog.log(ResourceStrings.ReadString(4071), LogLevel.INFO);
+            jLog.Log(ResourceStrings.ReadString(4071), SLogLevel.INFO);
             RegistryKey jJavaRuntimeKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(4207), true);
             if (jJavaRuntimeKey != null)
             {
@@ -175,9 +176,9 @@ namespace NetExpressUpdaterUtil.Utils
 
         private void CreateOrDeleteMozillaJavaRuntimes(String versao, String runtimePath)
         {
-            LogInfo jLog = new LogInfo(NetExpressUpdaterLogger.Instance, this);
+            SLogInfo jLog = new SLogInfo(NetExpressUpdaterLogger.Instance, this);
             jLog.Funcao = ResourceStrings.ReadString(3974);
-            jLog.log(ResourceStrings.ReadString(4071), LogLevel.INFO);
+            jLog.Log(ResourceStrings.ReadString(4071), SLogLevel.INFO);
 
             RegistryKey jPluginsKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(3928), true);
             // Every plug-in subkey that starts with the shared prefix is removed before the new
@@ -194,7 +195,7 @@ namespace NetExpressUpdaterUtil.Utils
             RegistryKey jLocalMachineSoftwareKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(3928), true);
             if (jLocalMachineSoftwareKey == null)
             {
-                jLog.log(ResourceStrings.ReadString(4267), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(4267), SLogLevel.DEBUG);
                 jLocalMachineSoftwareKey = Registry.LocalMachine.CreateSubKey(_strWow64Software + ResourceStrings.ReadString(3928));
                 jLocalMachineSoftwareKey.Close();
                 jLocalMachineSoftwareKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(3928), true);
@@ -205,12 +206,12 @@ namespace NetExpressUpdaterUtil.Utils
             RegistryKey jJavaPluginKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(4372) + versao, true);
             if (jJavaPluginKey != null)
             {
-                jLog.log(ResourceStrings.ReadString(4459), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(4459), SLogLevel.DEBUG);
                 jLocalMachineSoftwareKey.DeleteSubKeyTree(ResourceStrings.ReadString(4372) + versao);
             }
-            jLog.log(ResourceStrings.ReadString(4607), LogLevel.DEBUG);
+            jLog.Log(ResourceStrings.ReadString(4607), SLogLevel.DEBUG);
             jJavaPluginKey = jLocalMachineSoftwareKey.CreateSubKey(ResourceStrings.ReadString(4640) + versao);
-            jLog.log(ResourceStrings.ReadString(4699), LogLevel.DEBUG);
+            jLog.Log(ResourceStrings.ReadString(4699), SLogLevel.DEBUG);
 
             String strValueName = ResourceStrings.ReadString(4782);
             jJavaPluginKey.SetValue(strValueName, ResourceStrings.ReadString(4805), RegistryValueKind.String);
@@ -251,9 +252,9 @@ namespace NetExpressUpdaterUtil.Utils
 
         private void CreateOrDeleteDefaultJavaMozillaRuntimes()
         {
-            LogInfo jLog = new LogInfo(NetExpressUpdaterLogger.Instance, this);
+            SLogInfo jLog = new SLogInfo(NetExpressUpdaterLogger.Instance, this);
             jLog.Funcao = ResourceStrings.ReadString(6573);
-            jLog.log(ResourceStrings.ReadString(4071), LogLevel.INFO);
+            jLog.Log(ResourceStrings.ReadString(4071), SLogLevel.INFO);
 
             // The same prefix cleanup as in the per-version method runs here, so the default entry
             // replaces any earlier one rather than sitting beside it.
@@ -269,7 +270,7 @@ namespace NetExpressUpdaterUtil.Utils
             RegistryKey jLocalMachineSoftwareKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(3928), true);
             if (jLocalMachineSoftwareKey == null)
             {
-                jLog.log(ResourceStrings.ReadString(4267), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(4267), SLogLevel.DEBUG);
                 jLocalMachineSoftwareKey = Registry.LocalMachine.CreateSubKey(_strWow64Software + ResourceStrings.ReadString(3928));
                 jLocalMachineSoftwareKey.Close();
                 jLocalMachineSoftwareKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(3928), true);
@@ -278,12 +279,12 @@ namespace NetExpressUpdaterUtil.Utils
             RegistryKey jLocalMachineMozillaKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(6654), true);
             if (jLocalMachineMozillaKey != null)
             {
-                jLog.log(ResourceStrings.ReadString(4459), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(4459), SLogLevel.DEBUG);
                 jLocalMachineSoftwareKey.DeleteSubKeyTree(ResourceStrings.ReadString(6654));
             }
-            jLog.log(ResourceStrings.ReadString(4607), LogLevel.DEBUG);
+            jLog.Log(ResourceStrings.ReadString(4607), SLogLevel.DEBUG);
             jLocalMachineMozillaKey = jLocalMachineSoftwareKey.CreateSubKey(ResourceStrings.ReadString(6755));
-            jLog.log(ResourceStrings.ReadString(4699), LogLevel.DEBUG);
+            jLog.Log(ResourceStrings.ReadString(4699), SLogLevel.DEBUG);
 
             String strValueName = ResourceStrings.ReadString(4782);
             jLocalMachineMozillaKey.SetValue(strValueName, ResourceStrings.ReadString(4805), RegistryValueKind.String);
@@ -382,16 +383,16 @@ namespace NetExpressUpdaterUtil.Utils
 
         private void CreateJavaRuntimeKeys(String strNovoRuntimePath)
         {
-            LogInfo jLog = new LogInfo(NetExpressUpdaterLogger.Instance, this);
+            SLogInfo jLog = new SLogInfo(NetExpressUpdaterLogger.Instance, this);
             jLog.Funcao = ResourceStrings.ReadString(6846);
-            jLog.log(ResourceStrings.ReadString(6907), LogLevel.INFO);
+            jLog.Log(ResourceStrings.ReadString(6907), SLogLevel.INFO);
             // Last() throws on an empty string. Only one trailing backslash is removed, so
             // "C:\\jre\\" becomes "C:\\jre".
             if (strNovoRuntimePath.Last() == '\\')
             {
                 strNovoRuntimePath = strNovoRuntimePath.Remove(strNovoRuntimePath.Length - 1);
             }
-            jLog.log(ResourceStrings.ReadString(7002), LogLevel.DEBUG);
+            jLog.Log(ResourceStrings.ReadString(7002), SLogLevel.DEBUG);
 
             RegistryKey jRuntimeKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(7065), true);
             if (jRuntimeKey == null)
@@ -400,7 +401,7 @@ namespace NetExpressUpdaterUtil.Utils
                 jRuntimeKey.Close();
                 jRuntimeKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(7065), true);
             }
-            jLog.log(ResourceStrings.ReadString(7150), LogLevel.DEBUG);
+            jLog.Log(ResourceStrings.ReadString(7150), SLogLevel.DEBUG);
             // The runtime key is written before the plug-in key. The vendor marker is set last
             // (CreateInternetExplorerPluginAssociatedKey(true)), so it is present only after all
             // the runtime values have been written.
@@ -438,7 +439,7 @@ namespace NetExpressUpdaterUtil.Utils
             jPluginKey.SetValue(ResourceStrings.ReadString(7757), ResourceStrings.ReadString(7778), RegistryValueKind.String);
             jPluginKey.SetValue(ResourceStrings.ReadString(7799), ResourceStrings.ReadString(7822), RegistryValueKind.String);
             jPluginKey.Close();
-            jLog.log(ResourceStrings.ReadString(7847), LogLevel.DEBUG);
+            jLog.Log(ResourceStrings.ReadString(7847), SLogLevel.DEBUG);
             // Setting the marker makes IsChavesVersaoJavaEmbarcado return true. From then on,
             // ReplicateMozillaPluginsInfoToNetExpress does nothing.
             CreateInternetExplorerPluginAssociatedKey(true);
@@ -470,52 +471,52 @@ namespace NetExpressUpdaterUtil.Utils
         /// </summary>
         public bool ProcessarInformacoes(AtivacaoJavaEmbarcadoData data)
         {
-            LogInfo jLog = new LogInfo(NetExpressUpdaterLogger.Instance, this);
+            SLogInfo jLog = new SLogInfo(NetExpressUpdaterLogger.Instance, this);
             jLog.Funcao = ResourceStrings.ReadString(8016);
-            jLog.log(ResourceStrings.ReadString(8057), LogLevel.INFO);
+            jLog.Log(ResourceStrings.ReadString(8057), SLogLevel.INFO);
             try
             {
-                jLog.log(ResourceStrings.ReadString(8174), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(8174), SLogLevel.DEBUG);
                 RegistryKey jJavaSoftKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(7932), true);
                 RegistryKey jNetExpJreKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + _strJavaVendorKeyPath, true);
                 if (jNetExpJreKey == null)
                 {
-                    jLog.log(ResourceStrings.ReadString(8275) + _strWow64Software + _strJavaVendorKeyPath + ResourceStrings.ReadString(8322), LogLevel.DEBUG);
+                    jLog.Log(ResourceStrings.ReadString(8275) + _strWow64Software + _strJavaVendorKeyPath + ResourceStrings.ReadString(8322), SLogLevel.DEBUG);
                     jNetExpJreKey = Registry.LocalMachine.CreateSubKey(_strWow64Software + _strJavaVendorKeyPath);
                     jNetExpJreKey.Close();
-                    jLog.log(ResourceStrings.ReadString(8393), LogLevel.DEBUG);
+                    jLog.Log(ResourceStrings.ReadString(8393), SLogLevel.DEBUG);
                     jNetExpJreKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + _strJavaVendorKeyPath, true);
                 }
-                jLog.log(ResourceStrings.ReadString(8448), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(8448), SLogLevel.DEBUG);
                 // Any existing policy backup is discarded, so a second run backs up whatever
                 // policy is current at that time.
                 if (ExistsKey(jNetExpJreKey, ResourceStrings.ReadString(8519)))
                 {
                     jNetExpJreKey.DeleteSubKeyTree(ResourceStrings.ReadString(8519));
                 }
-                jLog.log(ResourceStrings.ReadString(8542), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(8542), SLogLevel.DEBUG);
                 RegistryKey jPoliciesKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(8647), true);
                 if (jPoliciesKey != null)
                 {
-                    jLog.log(ResourceStrings.ReadString(8688), LogLevel.DEBUG);
+                    jLog.Log(ResourceStrings.ReadString(8688), SLogLevel.DEBUG);
                     if (ExistsKey(jPoliciesKey, ResourceStrings.ReadString(8773)))
                     {
-                        jLog.log(ResourceStrings.ReadString(8786), LogLevel.DEBUG);
+                        jLog.Log(ResourceStrings.ReadString(8786), SLogLevel.DEBUG);
                         RegistryKey jPoliciesBackupKey = jNetExpJreKey.OpenSubKey(ResourceStrings.ReadString(8519));
                         if (jPoliciesBackupKey == null)
                         {
-                            jLog.log(ResourceStrings.ReadString(8891), LogLevel.DEBUG);
+                            jLog.Log(ResourceStrings.ReadString(8891), SLogLevel.DEBUG);
                             jPoliciesBackupKey = jNetExpJreKey.CreateSubKey(ResourceStrings.ReadString(8519));
                             jPoliciesBackupKey.Close();
                             jPoliciesBackupKey = jNetExpJreKey.OpenSubKey(ResourceStrings.ReadString(8519), true);
                         }
-                        jLog.log(ResourceStrings.ReadString(9043), LogLevel.DEBUG);
+                        jLog.Log(ResourceStrings.ReadString(9043), SLogLevel.DEBUG);
                         // The current policy subkey is moved into the backup and then recreated
                         // with a single value. That value is the only content of the new policy
                         // key.
                         MoveSubKey(jPoliciesKey, jPoliciesBackupKey, ResourceStrings.ReadString(8773));
                         RegistryKey jNewPolicyKey = jPoliciesKey.CreateSubKey(ResourceStrings.ReadString(8773));
-                        jLog.log(ResourceStrings.ReadString(9120), LogLevel.DEBUG);
+                        jLog.Log(ResourceStrings.ReadString(9120), SLogLevel.DEBUG);
                         // With RegistryValueKind.DWord, the string data has to convert to an
                         // integer. Otherwise SetValue throws and the whole method returns false.
                         jNewPolicyKey.SetValue(ResourceStrings.ReadString(9211), ResourceStrings.ReadString(1526), RegistryValueKind.DWord);
@@ -524,10 +525,10 @@ namespace NetExpressUpdaterUtil.Utils
                     }
                     jPoliciesKey.Close();
                 }
-                jLog.log(ResourceStrings.ReadString(9244), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(9244), SLogLevel.DEBUG);
                 if (jJavaSoftKey != null)
                 {
-                    jLog.log(ResourceStrings.ReadString(9319), LogLevel.DEBUG);
+                    jLog.Log(ResourceStrings.ReadString(9319), SLogLevel.DEBUG);
                     RegistryKey jJavaSoftBackupKey = jNetExpJreKey.CreateSubKey(ResourceStrings.ReadString(9374));
                     // The subkeys and the values of the Java key are backed up in separate passes,
                     // because MoveSubKey only handles subkeys. The values are copied, not moved,
@@ -536,12 +537,12 @@ namespace NetExpressUpdaterUtil.Utils
                     {
                         MoveSubKey(jJavaSoftKey, jJavaSoftBackupKey, keyName);
                     }
-                    jLog.log(ResourceStrings.ReadString(9423), LogLevel.DEBUG);
+                    jLog.Log(ResourceStrings.ReadString(9423), SLogLevel.DEBUG);
                     foreach (String valueName in jJavaSoftKey.GetValueNames())
                     {
                         jJavaSoftBackupKey.SetValue(valueName, jJavaSoftKey.GetValue(valueName));
                     }
-                    jLog.log(ResourceStrings.ReadString(9464), LogLevel.DEBUG);
+                    jLog.Log(ResourceStrings.ReadString(9464), SLogLevel.DEBUG);
                     // MoveSubKey already deletes each subkey it moves. This pass removes any
                     // subkey that is still present, so the key ends up with no children before the
                     // new values are written.
@@ -553,44 +554,44 @@ namespace NetExpressUpdaterUtil.Utils
                 }
                 else
                 {
-                    jLog.log(ResourceStrings.ReadString(9521), LogLevel.DEBUG);
+                    jLog.Log(ResourceStrings.ReadString(9521), SLogLevel.DEBUG);
                     jJavaSoftKey = Registry.LocalMachine.CreateSubKey(_strWow64Software + ResourceStrings.ReadString(7932));
                     jJavaSoftKey.Close();
                     jJavaSoftKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(7932), true);
                 }
                 // These three values are written on every run, both when the key was just created
                 // and when it was emptied above.
-                jLog.log(ResourceStrings.ReadString(9600), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(9600), SLogLevel.DEBUG);
                 jJavaSoftKey.SetValue(ResourceStrings.ReadString(9695), ResourceStrings.ReadString(1885));
                 jJavaSoftKey.SetValue(ResourceStrings.ReadString(9732), ResourceStrings.ReadString(9761));
                 jJavaSoftKey.SetValue(ResourceStrings.ReadString(9768), ResourceStrings.ReadString(7999));
                 jJavaSoftKey.Close();
 
-                jLog.log(ResourceStrings.ReadString(9805), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(9805), SLogLevel.DEBUG);
                 RegistryKey jPluginCorrenteKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(3928), true);
                 // If the plug-ins key did not exist, there is nothing to back up, so only the
                 // default entry is created.
                 if (jPluginCorrenteKey == null)
                 {
-                    jLog.log(ResourceStrings.ReadString(9943), LogLevel.DEBUG);
+                    jLog.Log(ResourceStrings.ReadString(9943), SLogLevel.DEBUG);
                     jPluginCorrenteKey = Registry.LocalMachine.CreateSubKey(_strWow64Software + ResourceStrings.ReadString(3928));
                     jPluginCorrenteKey.Close();
                     jPluginCorrenteKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(3928), true);
-                    jLog.log(ResourceStrings.ReadString(10040), LogLevel.DEBUG);
+                    jLog.Log(ResourceStrings.ReadString(10040), SLogLevel.DEBUG);
                     CreateOrDeleteDefaultJavaMozillaRuntimes();
                 }
                 else
                 {
-                    jLog.log(ResourceStrings.ReadString(10133), LogLevel.DEBUG);
+                    jLog.Log(ResourceStrings.ReadString(10133), SLogLevel.DEBUG);
                     RegistryKey jPluginCorrenteJavaKey = jNetExpJreKey.OpenSubKey(ResourceStrings.ReadString(3928), true);
                     if (jPluginCorrenteJavaKey == null)
                     {
-                        jLog.log(ResourceStrings.ReadString(10168), LogLevel.DEBUG);
+                        jLog.Log(ResourceStrings.ReadString(10168), SLogLevel.DEBUG);
                         jPluginCorrenteJavaKey = jNetExpJreKey.CreateSubKey(ResourceStrings.ReadString(3928));
                         jPluginCorrenteJavaKey.Close();
                         jPluginCorrenteJavaKey = jNetExpJreKey.OpenSubKey(ResourceStrings.ReadString(3928), true);
                     }
-                    jLog.log(ResourceStrings.ReadString(10259), LogLevel.DEBUG);
+                    jLog.Log(ResourceStrings.ReadString(10259), SLogLevel.DEBUG);
                     // Only entries with the shared prefix are moved to the backup. Other plug-ins
                     // stay in place.
                     foreach (String keyName in jPluginCorrenteKey.GetSubKeyNames())
@@ -600,7 +601,7 @@ namespace NetExpressUpdaterUtil.Utils
                             MoveSubKey(jPluginCorrenteKey, jPluginCorrenteJavaKey, keyName);
                         }
                     }
-                    jLog.log(ResourceStrings.ReadString(10040), LogLevel.DEBUG);
+                    jLog.Log(ResourceStrings.ReadString(10040), SLogLevel.DEBUG);
                     CreateOrDeleteDefaultJavaMozillaRuntimes();
                     jPluginCorrenteJavaKey.Close();
                     jPluginCorrenteKey.Close();
@@ -613,7 +614,7 @@ namespace NetExpressUpdaterUtil.Utils
             }
             catch (Exception ex)
             {
-                jLog.log(ResourceStrings.ReadString(8174), LogLevel.ERROR, ex);
+                jLog.Log(ResourceStrings.ReadString(8174), SLogLevel.ERROR, ex);
                 return false;
             }
             return true;
@@ -626,9 +627,9 @@ namespace NetExpressUpdaterUtil.Utils
         /// </summary>
         private void CreateorModifyRegistryPolF(AtivacaoJavaEmbarcadoData data)
         {
-            LogInfo jLog = new LogInfo(NetExpressUpdaterLogger.Instance, this);
+            SLogInfo jLog = new SLogInfo(NetExpressUpdaterLogger.Instance, this);
             jLog.Funcao = ResourceStrings.ReadString(10346);
-            jLog.log(ResourceStrings.ReadString(10395), LogLevel.INFO);
+            jLog.Log(ResourceStrings.ReadString(10395), SLogLevel.INFO);
 
             String strAppDataPath = data.AppDataPath;
             String strDadosNetExpressPath = data.DadosNetExpressPath;
@@ -648,20 +649,20 @@ namespace NetExpressUpdaterUtil.Utils
             String strGroupPolicyRootPath = "";
             OperatingSystem jOsInfo = Environment.OSVersion;
 
-            jLog.log(ResourceStrings.ReadString(10559), LogLevel.DEBUG);
+            jLog.Log(ResourceStrings.ReadString(10559), SLogLevel.DEBUG);
             if (jOsInfo.Version.Major == 5)
             {
-                jLog.log(ResourceStrings.ReadString(10674), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(10674), SLogLevel.DEBUG);
                 strGroupPolicyRootPath = strAppDataPath;
                 strLocalGroupPolicyAppDataPath = strAppDataPath + ResourceStrings.ReadString(10701);
             }
             else if (jOsInfo.Version.Major >= 6)
             {
-                jLog.log(ResourceStrings.ReadString(10786), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(10786), SLogLevel.DEBUG);
                 strGroupPolicyRootPath = strAppDataPath + ResourceStrings.ReadString(10821);
                 strLocalGroupPolicyAppDataPath = strAppDataPath + ResourceStrings.ReadString(10846);
             }
-            jLog.log(ResourceStrings.ReadString(10955) + strLocalGroupPolicyAppDataPath + ResourceStrings.ReadString(10994), LogLevel.DEBUG);
+            jLog.Log(ResourceStrings.ReadString(10955) + strLocalGroupPolicyAppDataPath + ResourceStrings.ReadString(10994), SLogLevel.DEBUG);
 
             if (strLocalGroupPolicyAppDataPath.Length > 0)
             {
@@ -670,10 +671,10 @@ namespace NetExpressUpdaterUtil.Utils
                 // backup copy.
                 if (File.Exists(strLocalGroupPolicyAppDataPath))
                 {
-                    jLog.log(ResourceStrings.ReadString(10999), LogLevel.DEBUG);
+                    jLog.Log(ResourceStrings.ReadString(10999), SLogLevel.DEBUG);
                     if (jOsInfo.Version.Major >= 6)
                     {
-                        jLog.log(ResourceStrings.ReadString(11080), LogLevel.DEBUG);
+                        jLog.Log(ResourceStrings.ReadString(11080), SLogLevel.DEBUG);
                         // On version 6 and later, the file work runs inside an
                         // ImpersonateProcessObj scope. The same operations are done without it on
                         // version 5.
@@ -691,7 +692,7 @@ namespace NetExpressUpdaterUtil.Utils
                 }
                 else
                 {
-                    jLog.log(ResourceStrings.ReadString(11182), LogLevel.DEBUG);
+                    jLog.Log(ResourceStrings.ReadString(11182), SLogLevel.DEBUG);
                     if (jOsInfo.Version.Major >= 6)
                     {
                         using (new ImpersonateProcessObj())
@@ -729,7 +730,7 @@ namespace NetExpressUpdaterUtil.Utils
 
                 // The new policy file is built from fixed lines and values. Only the application
                 // directory varies.
-                jLog.log(ResourceStrings.ReadString(11312), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(11312), SLogLevel.DEBUG);
                 jRegFile = new RegFileWriter();
                 jRegFile.AddLine(ResourceStrings.ReadString(11379));
                 jRegFile.AddLine(ResourceStrings.ReadString(11424));
@@ -753,7 +754,7 @@ namespace NetExpressUpdaterUtil.Utils
 
                 if (jOsInfo.Version.Major >= 6)
                 {
-                    jLog.log(ResourceStrings.ReadString(11080), LogLevel.DEBUG);
+                    jLog.Log(ResourceStrings.ReadString(11080), SLogLevel.DEBUG);
                     using (new ImpersonateProcessObj())
                     {
                         jRegFile.Save(strLocalGroupPolicyAppDataPath);
@@ -763,32 +764,32 @@ namespace NetExpressUpdaterUtil.Utils
                 {
                     jRegFile.Save(strLocalGroupPolicyAppDataPath);
                 }
-                jLog.log(ResourceStrings.ReadString(12337), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(12337), SLogLevel.DEBUG);
             }
 
-            jLog.log(ResourceStrings.ReadString(12396), LogLevel.DEBUG);
+            jLog.Log(ResourceStrings.ReadString(12396), SLogLevel.DEBUG);
             // The system root is read from an environment variable. If it is unset, the paths
             // below become relative to the current directory.
             String strSystemRootPath = Environment.GetEnvironmentVariable(ResourceStrings.ReadString(12483));
-            jLog.log(ResourceStrings.ReadString(11182), LogLevel.DEBUG);
+            jLog.Log(ResourceStrings.ReadString(11182), SLogLevel.DEBUG);
             if (!Directory.Exists(strSystemRootPath + ResourceStrings.ReadString(11243)))
             {
-                jLog.log(ResourceStrings.ReadString(12496), LogLevel.INFO);
+                jLog.Log(ResourceStrings.ReadString(12496), SLogLevel.INFO);
                 DirectoryInfo dir = Directory.CreateDirectory(strSystemRootPath + ResourceStrings.ReadString(11243));
             }
-            jLog.log(ResourceStrings.ReadString(12515), LogLevel.INFO);
+            jLog.Log(ResourceStrings.ReadString(12515), SLogLevel.INFO);
             if (!Directory.Exists(strSystemRootPath + ResourceStrings.ReadString(11252)))
             {
-                jLog.log(ResourceStrings.ReadString(12530), LogLevel.INFO);
+                jLog.Log(ResourceStrings.ReadString(12530), SLogLevel.INFO);
                 DirectoryInfo dir = Directory.CreateDirectory(strSystemRootPath + ResourceStrings.ReadString(11252));
             }
-            jLog.log(ResourceStrings.ReadString(12549), LogLevel.INFO);
+            jLog.Log(ResourceStrings.ReadString(12549), SLogLevel.INFO);
             if (!Directory.Exists(strSystemRootPath + ResourceStrings.ReadString(11271)))
             {
-                jLog.log(ResourceStrings.ReadString(12564), LogLevel.INFO);
+                jLog.Log(ResourceStrings.ReadString(12564), SLogLevel.INFO);
                 DirectoryInfo dir = Directory.CreateDirectory(strSystemRootPath + ResourceStrings.ReadString(11271));
             }
-            jLog.log(ResourceStrings.ReadString(12583), LogLevel.INFO);
+            jLog.Log(ResourceStrings.ReadString(12583), SLogLevel.INFO);
 
             String strSysRootGpEditMscPath = strSystemRootPath + ResourceStrings.ReadString(12598);
             // The existing file is renamed with a backup suffix, not copied. If a file with that
@@ -799,13 +800,13 @@ namespace NetExpressUpdaterUtil.Utils
             // continues with the per-user policy file.
             try
             {
-                jLog.log(ResourceStrings.ReadString(12689), LogLevel.INFO);
+                jLog.Log(ResourceStrings.ReadString(12689), SLogLevel.INFO);
                 if (File.Exists(strSysRootGpEditMscPath))
                 {
-                    jLog.log(ResourceStrings.ReadString(12704), LogLevel.INFO);
+                    jLog.Log(ResourceStrings.ReadString(12704), SLogLevel.INFO);
                     File.Delete(strSysRootGpEditMscPath);
                 }
-                jLog.log(ResourceStrings.ReadString(12723), LogLevel.INFO);
+                jLog.Log(ResourceStrings.ReadString(12723), SLogLevel.INFO);
                 jRegFile = new RegFileWriter();
                 jRegFile.AddValue(ResourceStrings.ReadString(12738), ResourceStrings.ReadString(12799));
                 jRegFile.AddKey(ResourceStrings.ReadString(12810));
@@ -814,13 +815,13 @@ namespace NetExpressUpdaterUtil.Utils
                 jRegFile.AddValue(ResourceStrings.ReadString(13006), ResourceStrings.ReadString(13091));
                 jRegFile.AddValue(ResourceStrings.ReadString(1357), ResourceStrings.ReadString(1458));
                 jRegFile.AddValue(ResourceStrings.ReadString(1529), ResourceStrings.ReadString(1606));
-                jLog.log(ResourceStrings.ReadString(13100), LogLevel.INFO);
-                jLog.log(ResourceStrings.ReadString(13115) + System.Security.Principal.WindowsIdentity.GetCurrent().Name, LogLevel.INFO);
+                jLog.Log(ResourceStrings.ReadString(13100), SLogLevel.INFO);
+                jLog.Log(ResourceStrings.ReadString(13115) + System.Security.Principal.WindowsIdentity.GetCurrent().Name, SLogLevel.INFO);
                 // The JConsole options are built from the trimmed AppData path and stored as one
                 // of the written values.
                 string arguments = JConsoleOptions.GetJConsoleOptions(strAppDataPath);
-                jLog.log(ResourceStrings.ReadString(13138), LogLevel.INFO);
-                jLog.log(ResourceStrings.ReadString(13153) + arguments, LogLevel.INFO);
+                jLog.Log(ResourceStrings.ReadString(13138), SLogLevel.INFO);
+                jLog.Log(ResourceStrings.ReadString(13153) + arguments, SLogLevel.INFO);
                 jRegFile.AddValue(ResourceStrings.ReadString(1760), arguments);
                 jRegFile.AddValue(ResourceStrings.ReadString(13174), ResourceStrings.ReadString(13227));
                 jRegFile.AddKey(ResourceStrings.ReadString(13238));
@@ -833,27 +834,27 @@ namespace NetExpressUpdaterUtil.Utils
                 jRegFile.AddValue(ResourceStrings.ReadString(12069), ResourceStrings.ReadString(12134));
                 jRegFile.AddValue(ResourceStrings.ReadString(12217), ResourceStrings.ReadString(1458));
                 jRegFile.AddValue(ResourceStrings.ReadString(12280), "");
-                jLog.log(ResourceStrings.ReadString(13305), LogLevel.INFO);
+                jLog.Log(ResourceStrings.ReadString(13305), SLogLevel.INFO);
                 jRegFile.Save(strSysRootGpEditMscPath);
-                jLog.log(ResourceStrings.ReadString(12337), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(12337), SLogLevel.DEBUG);
             }
             catch (Exception ex)
             {
-                jLog.log(ResourceStrings.ReadString(13320) + ex.ToString(), LogLevel.INFO);
+                jLog.Log(ResourceStrings.ReadString(13320) + ex.ToString(), SLogLevel.INFO);
             }
 
             String strUserRegistryPolPath = strSystemRootPath + ResourceStrings.ReadString(13343);
-            jLog.log(ResourceStrings.ReadString(13420) + strUserRegistryPolPath + ResourceStrings.ReadString(10994), LogLevel.DEBUG);
+            jLog.Log(ResourceStrings.ReadString(13420) + strUserRegistryPolPath + ResourceStrings.ReadString(10994), SLogLevel.DEBUG);
             // The same rename-to-backup rule as above applies here. Afterwards File.Exists is
             // false unless the rename failed, so the extra copy to the data folder normally does
             // not run.
             MakeFileBackUp(strUserRegistryPolPath);
-            jLog.log(ResourceStrings.ReadString(13479), LogLevel.INFO);
+            jLog.Log(ResourceStrings.ReadString(13479), SLogLevel.INFO);
             if (File.Exists(strUserRegistryPolPath))
             {
                 File.Copy(strUserRegistryPolPath, strDadosNetExpressPath + ResourceStrings.ReadString(13494), true);
             }
-            jLog.log(ResourceStrings.ReadString(13531), LogLevel.INFO);
+            jLog.Log(ResourceStrings.ReadString(13531), SLogLevel.INFO);
             jRegFile = new RegFileWriter();
             // The URL is built from the file path with backslashes turned into forward slashes,
             // followed by one further fixed replacement. For example, a path like "C:\\W\\f" gets
@@ -864,7 +865,7 @@ namespace NetExpressUpdaterUtil.Utils
             jRegFile.AddValue(ResourceStrings.ReadString(13564), strRegistryPolUrl);
             jRegFile.AddValue(ResourceStrings.ReadString(13613), ResourceStrings.ReadString(1458));
             jRegFile.Save(strUserRegistryPolPath);
-            jLog.log(ResourceStrings.ReadString(13682), LogLevel.DEBUG);
+            jLog.Log(ResourceStrings.ReadString(13682), SLogLevel.DEBUG);
         }
 
         /// <summary>
@@ -883,22 +884,22 @@ namespace NetExpressUpdaterUtil.Utils
         /// </summary>
         public bool RestaurarInformacoes(AtivacaoJavaEmbarcadoData data)
         {
-            LogInfo jLog = new LogInfo(NetExpressUpdaterLogger.Instance, this);
+            SLogInfo jLog = new SLogInfo(NetExpressUpdaterLogger.Instance, this);
             jLog.Funcao = ResourceStrings.ReadString(13748);
-            jLog.log(ResourceStrings.ReadString(13789), LogLevel.INFO);
+            jLog.Log(ResourceStrings.ReadString(13789), SLogLevel.INFO);
             try
             {
-                jLog.log(ResourceStrings.ReadString(13955), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(13955), SLogLevel.DEBUG);
                 // The runtime keys are removed first, while the marker is still set, because
                 // RemoveJavaRuntimeKeys checks the marker before it acts.
                 RemoveJavaRuntimeKeys();
                 RegistryKey jChaveOrigin = Registry.LocalMachine.OpenSubKey(_strWow64Software + _strJavaVendorKeyPath + ResourceStrings.ReadString(14066), true);
                 RegistryKey jChaveDestino = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(7932), true);
                 RegistryKey jNetExpJreKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + _strJavaVendorKeyPath, true);
-                jLog.log(ResourceStrings.ReadString(14117), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(14117), SLogLevel.DEBUG);
                 if (jChaveOrigin != null)
                 {
-                    jLog.log(ResourceStrings.ReadString(14230), LogLevel.DEBUG);
+                    jLog.Log(ResourceStrings.ReadString(14230), SLogLevel.DEBUG);
                     foreach (String keyName in jChaveOrigin.GetSubKeyNames())
                     {
                         // A subkey of the same name is deleted before the move. The restored
@@ -911,7 +912,7 @@ namespace NetExpressUpdaterUtil.Utils
                         }
                         MoveSubKey(jChaveOrigin, jChaveDestino, keyName);
                     }
-                    jLog.log(ResourceStrings.ReadString(14349), LogLevel.DEBUG);
+                    jLog.Log(ResourceStrings.ReadString(14349), SLogLevel.DEBUG);
                     foreach (String valueName in jChaveOrigin.GetValueNames())
                     {
                         var value = jChaveOrigin.GetValue(valueName);
@@ -927,7 +928,7 @@ namespace NetExpressUpdaterUtil.Utils
 
                 RegistryKey jPluginBackupKey = jNetExpJreKey.OpenSubKey(ResourceStrings.ReadString(3928), true);
                 RegistryKey jPluginKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(3928), true);
-                jLog.log(ResourceStrings.ReadString(14418), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(14418), SLogLevel.DEBUG);
                 // If the plug-in backup key is absent, this throws. The catch returns false, and
                 // the steps already done stay in effect.
                 foreach (String keyName in jPluginBackupKey.GetSubKeyNames())
@@ -944,7 +945,7 @@ namespace NetExpressUpdaterUtil.Utils
                 // rebuilt according to the current _bAtivarExtensao.
                 ReplicateMozillaPluginsInfoToNetExpress();
 
-                jLog.log(ResourceStrings.ReadString(14487), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(14487), SLogLevel.DEBUG);
                 String strAppDataPath = data.AppDataPath;
                 String strDadosNetExpressPath = data.DadosNetExpressPath;
 
@@ -969,7 +970,7 @@ namespace NetExpressUpdaterUtil.Utils
                 {
                     strLocalGroupPolicyPath = strAppDataPath + ResourceStrings.ReadString(10846);
                 }
-                jLog.log(ResourceStrings.ReadString(14487), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(14487), SLogLevel.DEBUG);
                 // When no backed-up copy exists, the per-user policy file written earlier is
                 // deleted instead of restored.
                 if (File.Exists(strLocalGroupPolicyPath))
@@ -985,7 +986,7 @@ namespace NetExpressUpdaterUtil.Utils
                     }
                 }
 
-                jLog.log(ResourceStrings.ReadString(14582), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(14582), SLogLevel.DEBUG);
                 String strSystemRootPath = Environment.GetEnvironmentVariable(ResourceStrings.ReadString(12483));
                 String strPolicyFilePath = strSystemRootPath + ResourceStrings.ReadString(10701);
                 // System policy files are restored only when the policy folder exists. Each one is
@@ -1012,7 +1013,7 @@ namespace NetExpressUpdaterUtil.Utils
                     }
                 }
 
-                jLog.log(ResourceStrings.ReadString(14707), LogLevel.DEBUG);
+                jLog.Log(ResourceStrings.ReadString(14707), SLogLevel.DEBUG);
                 RegistryKey jPoliciesKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(14790), true);
                 // The policy is restored only when a backup exists in both places. The current
                 // subtree is removed and the backed-up one is moved into its place.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace LorneDex.Logger.Log
 {
-    public class SLogQueue
+    public partial class SLogQueue
     {
         private static SLogQueue instance;
         private readonly Queue<string> queue;
@@ -16,6 +16,7 @@ namespace LorneDex.Logger.Log
         {
             queue = new Queue<string>();
             tamanhoMaximo = 1000000;
+            maxSize = 10;
         }
         public static SLogQueue Instance
         {

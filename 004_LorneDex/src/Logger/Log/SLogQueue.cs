@@ -7,16 +7,12 @@ namespace LorneDex.Logger.Log {
     /// <summary>
     /// Fila para log.
     /// </summary>
-	public class SLogQueue
+	public partial class SLogQueue
 	{
         /// <summary>
         /// Tamanho máximo da fila.
         /// </summary>
 		protected int maxSize;
-        /// <summary>
-        /// Fila de logs.
-        /// </summary>
-		Queue<string> queue;
 
         /// <summary>
         /// Reseta a instância da fila.
@@ -27,40 +23,6 @@ namespace LorneDex.Logger.Log {
             // old one keep using it.
             instance = null;
         }
-        /// <summary>
-        /// Instância única que implementa o singleton.
-        /// </summary>
-        private static SLogQueue instance;
-
-        /// <summary>
-        /// Construtor da fila, protegido, pois utiliza singleton.
-        /// </summary>
-        protected SLogQueue()
-        {
-			// maxSize is stored but never enforced; the queue grows without bound.
-			maxSize = 10;
-			queue = new Queue<string>();
-        }
-        
-        /// <summary>
-        /// Retorna a instância.
-        /// </summary>
-        /// <value>The instance.</value>
-        public static SLogQueue Instance
-        {
-            // Only creating the instance is synchronized; the queue operations themselves are not
-            // locked.
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            get
-            {
-				if(instance == null)
-				{
-					instance = new SLogQueue();
-				}
-				return instance;
-            }
-        }
-
         /// <summary>
         /// Esvazia fila.
         /// </summary>
@@ -79,26 +41,6 @@ namespace LorneDex.Logger.Log {
 		  return queue.Peek();
 		}
         /// <summary>
-        /// Retira da fila.
-        /// </summary>
-        /// <returns></returns>
-		public string Remove()
-		{
-		  // Throws InvalidOperationException if the queue is empty; callers check IsEmpty first.
-		  string log = queue.Dequeue();
-		  return log;
-		}
-
-        /// <summary>
-        /// Verifica se a fila está vazia.
-        /// </summary>
-        /// <returns></returns>
-        public bool IsEmpty()
-		{
-		  return queue.Count == 0;
-		}
-
-        /// <summary>
         /// Adiciona elemento na fila.
         /// </summary>
         /// <param name="message"></param>
@@ -108,14 +50,6 @@ namespace LorneDex.Logger.Log {
 			queue.Enqueue(message);
         }
 
-        /// <summary>
-        /// Adiciona elemento na fila.
-        /// </summary>
-        /// <param name="message"></param>
-        public void Add(string message)
-		{
-			queue.Enqueue(message);
-        }
         /// <summary>
         /// Tamanho máximo da fila.
         /// </summary>
