@@ -44,3 +44,40 @@ namespace NetExpressUpdater.Tests
         }
     }
 }
+
+namespace NetExpressUpdater.Tests
+{
+    using System.Threading;
+    using NetExpressUpdaterServerMessage.Tcp;
+    using NetExpressUpdaterServerMessage.Utils;
+    using NetExpressUpdaterUtil.Comm.Data;
+
+    /// <summary>
+    /// Sobe o servidor de requisições e o de feedbacks em cada teste e os para no fim.
+    /// </summary>
+    public abstract class ServidoresEmExecucao : IDisposable
+    {
+        protected static readonly int PortaServico = Constantes.PortasServidor[0];
+        protected static readonly int PortaFeedback = Constantes.PortasServidorFeedback[0];
+
+        protected ServidoresEmExecucao()
+        {
+            ServidorMensagemServico.Instance.Iniciar();
+            ServidorMensagemFeedback.Instance.Iniciar();
+            for (int i = 0; i < 100 && !(ServidorMensagemServico.Instance.IsIniciado && ServidorMensagemFeedback.Instance.IsIniciado); i++)
+                Thread.Sleep(50);
+        }
+
+        internal static FeedbackObj Status(int identity)
+        {
+            using (ClienteTcp cliente = new ClienteTcp(PortaServico, 173).Enviar(BitConverter.GetBytes(identity)))
+                return (FeedbackObj)cliente.Receber();
+        }
+
+        public void Dispose()
+        {
+            ServidorMensagemServico.Instance.Parar();
+            ServidorMensagemFeedback.Instance.Parar();
+        }
+    }
+}
