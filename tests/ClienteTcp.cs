@@ -1,6 +1,10 @@
 using System;
 using System.Net.Sockets;
+using System.Threading;
+using NetExpressUpdaterServerMessage.Tcp;
+using NetExpressUpdaterServerMessage.Utils;
 using NetExpressUpdaterUtil.Comm;
+using NetExpressUpdaterUtil.Comm.Data;
 
 namespace NetExpressUpdater.Tests
 {
@@ -43,14 +47,6 @@ namespace NetExpressUpdater.Tests
             _client.Close();
         }
     }
-}
-
-namespace NetExpressUpdater.Tests
-{
-    using System.Threading;
-    using NetExpressUpdaterServerMessage.Tcp;
-    using NetExpressUpdaterServerMessage.Utils;
-    using NetExpressUpdaterUtil.Comm.Data;
 
     /// <summary>
     /// Sobe o servidor de requisições e o de feedbacks em cada teste e os para no fim.
