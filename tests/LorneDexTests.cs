@@ -54,6 +54,20 @@ namespace NetExpressUpdater.Tests
         }
 
         [Fact]
+        public void ExcecaoFicaSoNaLinhaEmQueFoiGravada()
+        {
+            String arquivo = Path.Combine(_pasta, "app.log");
+            SLogInfo log = new SLogInfo(NovoLogger(arquivo, SLogLevel.DEBUG), this);
+
+            log.Log("linha-com-erro", SLogLevel.ERROR, new InvalidOperationException("erro-antigo"));
+            log.Log("linha-seguinte", SLogLevel.INFO);
+
+            String[] linhas = EsperarConteudo(arquivo, "linha-seguinte").Split('\n');
+            Assert.Contains(linhas, l => l.Contains("linha-com-erro") && l.Contains("Exceção: erro-antigo"));
+            Assert.Contains(linhas, l => l.Contains("linha-seguinte") && !l.Contains("Exceção"));
+        }
+
+        [Fact]
         public void ArquivoDeOutroDiaRecebeADataDeHojeAntesDasNovasLinhas()
         {
             String arquivo = Path.Combine(_pasta, "app.log");

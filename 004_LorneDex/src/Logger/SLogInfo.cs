@@ -225,9 +225,9 @@ namespace LorneDex.Logger {
         /// <param name="level">Nível</param>
         /// <param name="ex">Execessão envolvida.</param>
         public void Log(String mensagem, SLogLevel level, Exception ex) {
-			// The exception stays set on this instance and is printed again by later Log calls.
 			Excecao = ex;
 			this.Log(mensagem, level);
+			Excecao = null;
         }
         /// <summary>
         /// Fornece a instância para o logger.
