@@ -21,7 +21,10 @@ namespace NetExpressUpdater.Tests
             int porta = Constantes.PortasServidorFeedback[0];
 
             using (ClienteTcp cliente = new ClienteTcp(porta, 161))
+            {
                 Assert.Equal(RespostaFeedback.OK, cliente.Stream.ReadByte());
+                Assert.Equal(-1, cliente.Stream.ReadByte());
+            }
 
             FeedbackObj progresso = new FeedbackObj(4101) { Tipo = FeedbackObj.TipoAcao.PROGRESS };
             progresso.Progresso.Mensagem = "Baixando";

@@ -47,7 +47,7 @@ namespace NetExpressUpdater.Tests
         }
 
         [Fact]
-        public void InstaladorAssinadoPorOutraChaveTerminaEmErro()
+        public void InstaladorAssinadoPorOutraChaveOuSemCaminhoTerminaEmErro()
         {
             String pacote = SigVerifierTests.CriarArquivoAssinado(_pasta, "atualizacao.exe.sig", new Byte[] { 77, 90, 144, 0 });
             new ClienteTcp(PortaServico, 172).Enviar(new InstallerData { Identity = 5203, Caminho = pacote, Tipo = InstallerData.ProgramType.EXE }).Dispose();
@@ -55,6 +55,9 @@ namespace NetExpressUpdater.Tests
             FeedbackObj erro = EsperarStatus(5203, FeedbackObj.TipoAcao.ERROR);
             Assert.Equal(FeedbackObj.TipoAcao.ERROR, erro.Tipo);
             Assert.Equal("Pacote de atualização inválido", erro.Erro.Texto);
+
+            new ClienteTcp(PortaServico, 172).Enviar(new InstallerData { Identity = 5204, Tipo = InstallerData.ProgramType.EXE }).Dispose();
+            Assert.Equal("Erro na execução do instalador", EsperarStatus(5204, FeedbackObj.TipoAcao.ERROR).Erro.Texto);
         }
 
         [Fact]

@@ -113,7 +113,7 @@ namespace NetExpressUpdaterServerMessage.Tcp
 
                 try
                 {
-                    ret = AuthenticodeTools.IsTrusted(caminho);
+                    ret = AuthenticodeTools.IsTrusted(caminho) && AuthenticodeTools.IsEditor(caminho, Constantes.EditorComponenteSeguranca);
                 }
                 catch (Exception)
                 { }
@@ -135,16 +135,19 @@ namespace NetExpressUpdaterServerMessage.Tcp
 
             try
             {
-                ServiceController sc = new ServiceController(serviceName);
-                if (sc.Status == ServiceControllerStatus.Stopped)
+                using (ServiceController sc = new ServiceController(serviceName))
                 {
-                    log.Log("O serviço está parado... tentando iniciar o serviço.", SLogLevel.DEBUG);
-                    sc.Start();
-                    sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
+                    if (sc.Status == ServiceControllerStatus.Stopped)
+                    {
+                        log.Log("O serviço está parado... tentando iniciar o serviço.", SLogLevel.DEBUG);
+                        sc.Start();
+                        sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
+                    }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                log.Log("Erro ao iniciar o serviço.", SLogLevel.FATAL, ex);
                 return false;
             }
             return true;
@@ -163,6 +166,7 @@ namespace NetExpressUpdaterServerMessage.Tcp
 
                 log.Log("Verificando a configuração.", SLogLevel.DEBUG);
                 Int32 value = (Int32)subKey.GetValue("Start");
+                subKey.Close();
                 switch (value)
                 {
                     case 0x00: log.Log("Valor da chave: BOOT", SLogLevel.DEBUG);

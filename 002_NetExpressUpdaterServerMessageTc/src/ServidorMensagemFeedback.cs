@@ -145,17 +145,18 @@ namespace NetExpressUpdaterServerMessage.Tcp
 
         public Int32 GetQuantidadeStatus(Int32 identity)
         {
-            if (this._colecaoFilaStatusInstalacao.ContainsKey(identity))
-            {
-                Queue<FeedbackObj> colFila = this._colecaoFilaStatusInstalacao[identity];
+            lock (this._colecaoFilaStatusInstalacao)
+                if (this._colecaoFilaStatusInstalacao.ContainsKey(identity))
+                {
+                    Queue<FeedbackObj> colFila = this._colecaoFilaStatusInstalacao[identity];
 
-                if (colFila == null)
+                    if (colFila == null)
+                        return 0;
+
+                    return colFila.Count;
+                }
+                else
                     return 0;
-
-                return colFila.Count;
-            }
-            else
-                return 0;
         }
 
         protected override void Escutar()
@@ -175,65 +176,68 @@ namespace NetExpressUpdaterServerMessage.Tcp
                 try
                 {
                     Byte[] arrayByteStream;
-                    NetworkStream stream = _listener.AcceptTcpClient().GetStream();
-
-                    int opcode = stream.ReadByte();
-
-                    switch (opcode)
+                    using (TcpClient client = _listener.AcceptTcpClient())
                     {
-                        case 161:
-                            {
-                                log.Log("Requisição de keep alive.", SLogLevel.DEBUG);
-                                stream.WriteByte(RespostaFeedback.OK);
-                            }
-                            break;
-                        case 162:
-                            {
-                                log.Log("Requisição de feedback.", SLogLevel.DEBUG);
-                                FeedbackObj feedback = (FeedbackObj)Util.ReceberObjeto(stream);
+                        NetworkStream stream = client.GetStream();
 
-                                switch (feedback.Tipo)
+                        int opcode = stream.ReadByte();
+
+                        switch (opcode)
+                        {
+                            case 161:
                                 {
-                                    case FeedbackObj.TipoAcao.PROGRESS:
-                                        log.Log("O feedback é do tipo PROGRESS.", SLogLevel.DEBUG);
-                                        this.EnqueueStatusInstalacao(feedback);
-                                        break;
-                                    case FeedbackObj.TipoAcao.MESSAGE:
-                                        log.Log("O feedback é do tipo MESSAGE.", SLogLevel.DEBUG);
-                                        this.EnqueueStatusInstalacao(feedback);
-                                        break;
-                                    case FeedbackObj.TipoAcao.RUN_PROGRAM:
-                                        log.Log("O feedback é do tipo RUN_PROGRAM.", SLogLevel.DEBUG);
-                                        this.EnqueueStatusInstalacao(feedback);
-                                        break;
-                                    case FeedbackObj.TipoAcao.ERROR:
-                                        log.Log("O feedback é do tipo ERROR.", SLogLevel.DEBUG);
-                                        this.EnqueueStatusInstalacao(feedback);
-                                        break;
-                                    case FeedbackObj.TipoAcao.SHUTDOWN:
-                                        log.Log("O feedback é do tipo SHUTDOWN.", SLogLevel.DEBUG);
-                                        feedback.Tipo = FeedbackObj.TipoAcao.KEEP_ALIVE;
-                                        this.EnqueueStatusInstalacao(feedback);
-                                        log.Log("Encerrando a recepção de feedbacks.", SLogLevel.DEBUG);
-                                        isIniciado = false;
-                                        break;
+                                    log.Log("Requisição de keep alive.", SLogLevel.DEBUG);
+                                    stream.WriteByte(RespostaFeedback.OK);
                                 }
-                            }
-                            break;
-                        case 164:
-                            {
-                                log.Log("Requisição de resposta a uma mensagem.", SLogLevel.DEBUG);
-                                arrayByteStream = new Byte[4];
-                                stream.Read(arrayByteStream, 0, 4);
-                                Int32 identity = BitConverter.ToInt32(arrayByteStream, 0);
-                                log.Log("Identidade: " + identity + ".", SLogLevel.DEBUG);
-                                log.Log("Enviando o objeto MensagemResposta.", SLogLevel.DEBUG);
-                                Util.EnviarObjeto(stream, this.GetMensagemResposta(identity));
-                            }
-                            break;
-                        default:
-                            log.Log("Requisição não reconhecida.", SLogLevel.DEBUG);
-                            break;
+                                break;
+                            case 162:
+                                {
+                                    log.Log("Requisição de feedback.", SLogLevel.DEBUG);
+                                    FeedbackObj feedback = (FeedbackObj)Util.ReceberObjeto(stream);
+
+                                    switch (feedback.Tipo)
+                                    {
+                                        case FeedbackObj.TipoAcao.PROGRESS:
+                                            log.Log("O feedback é do tipo PROGRESS.", SLogLevel.DEBUG);
+                                            this.EnqueueStatusInstalacao(feedback);
+                                            break;
+                                        case FeedbackObj.TipoAcao.MESSAGE:
+                                            log.Log("O feedback é do tipo MESSAGE.", SLogLevel.DEBUG);
+                                            this.EnqueueStatusInstalacao(feedback);
+                                            break;
+                                        case FeedbackObj.TipoAcao.RUN_PROGRAM:
+                                            log.Log("O feedback é do tipo RUN_PROGRAM.", SLogLevel.DEBUG);
+                                            this.EnqueueStatusInstalacao(feedback);
+                                            break;
+                                        case FeedbackObj.TipoAcao.ERROR:
+                                            log.Log("O feedback é do tipo ERROR.", SLogLevel.DEBUG);
+                                            this.EnqueueStatusInstalacao(feedback);
+                                            break;
+                                        case FeedbackObj.TipoAcao.SHUTDOWN:
+                                            log.Log("O feedback é do tipo SHUTDOWN.", SLogLevel.DEBUG);
+                                            feedback.Tipo = FeedbackObj.TipoAcao.KEEP_ALIVE;
+                                            this.EnqueueStatusInstalacao(feedback);
+                                            log.Log("Encerrando a recepção de feedbacks.", SLogLevel.DEBUG);
+                                            isIniciado = false;
+                                            break;
+                                    }
+                                }
+                                break;
+                            case 164:
+                                {
+                                    log.Log("Requisição de resposta a uma mensagem.", SLogLevel.DEBUG);
+                                    arrayByteStream = new Byte[4];
+                                    stream.Read(arrayByteStream, 0, 4);
+                                    Int32 identity = BitConverter.ToInt32(arrayByteStream, 0);
+                                    log.Log("Identidade: " + identity + ".", SLogLevel.DEBUG);
+                                    log.Log("Enviando o objeto MensagemResposta.", SLogLevel.DEBUG);
+                                    Util.EnviarObjeto(stream, this.GetMensagemResposta(identity));
+                                }
+                                break;
+                            default:
+                                log.Log("Requisição não reconhecida.", SLogLevel.DEBUG);
+                                break;
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -311,7 +315,7 @@ namespace NetExpressUpdaterServerMessage.Tcp
             {
                 try
                 {
-                    isValid = AuthenticodeTools.IsTrusted(iData.Caminho);
+                    isValid = AuthenticodeTools.IsTrusted(iData.Caminho) && AuthenticodeTools.IsEditor(iData.Caminho, Constantes.EditorComponenteSeguranca);
 
                     log.Log("Assinatura: " + isValid.ToString(), SLogLevel.DEBUG);
                 }
@@ -456,6 +460,10 @@ namespace NetExpressUpdaterServerMessage.Tcp
             catch (Exception ex)
             {
                 log.Log("Erro na execução do instalador \"" + iData.Caminho + "\".", SLogLevel.FATAL, ex);
+                FeedbackObj feedback = new FeedbackObj(iData.Identity);
+                feedback.Tipo = FeedbackObj.TipoAcao.ERROR;
+                feedback.Erro.Texto = "Erro na execução do instalador";
+                this.EnqueueStatusInstalacao(feedback);
             }
         }
 

@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography.X509Certificates;
 
 namespace NetExpressUpdaterUtil.Utils
 {
@@ -54,6 +56,15 @@ namespace NetExpressUpdaterUtil.Utils
                 Marshal.DestroyStructure(ptrArquivo, typeof(WinTrustFileInfo));
                 Marshal.FreeCoTaskMem(ptrArquivo);
             }
+        }
+
+        /// <summary>
+        /// Se o certificado que assinou o arquivo é da organização (O=) informada.
+        /// </summary>
+        public static Boolean IsEditor(String caminho, String organizacao)
+        {
+            X509Certificate2 certificado = new X509Certificate2(X509Certificate.CreateFromSignedFile(caminho));
+            return certificado.SubjectName.Format(true).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Contains("O=" + organizacao);
         }
     }
 }

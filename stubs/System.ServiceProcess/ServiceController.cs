@@ -17,7 +17,7 @@ namespace System.ServiceProcess
         Running = 4
     }
 
-    public class ServiceController
+    public class ServiceController : IDisposable
     {
         private static readonly HashSet<String> _emExecucao = new HashSet<String>(StringComparer.OrdinalIgnoreCase);
 
@@ -51,6 +51,13 @@ namespace System.ServiceProcess
         {
             lock (_emExecucao)
                 _emExecucao.Add(ServiceName);
+        }
+
+        /// <summary>
+        /// Nothing is held open here; the real controller releases its service handle.
+        /// </summary>
+        public void Dispose()
+        {
         }
 
         public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)

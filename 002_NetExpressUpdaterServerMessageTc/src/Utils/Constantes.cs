@@ -14,5 +14,10 @@ namespace NetExpressUpdaterServerMessage.Utils
         /// Portas de loopback do servidor de feedbacks, tentadas em ordem.
         /// </summary>
         public static readonly List<int> PortasServidorFeedback = new List<int> { 50161, 50162, 50163 };
+
+        /// <summary>
+        /// Organização (O=) do certificado que assina o instalador do Componente de Segurança.
+        /// </summary>
+        public const String EditorComponenteSeguranca = "Zenleria";
     }
 }
