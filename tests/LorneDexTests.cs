@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using LorneDex.Util;
 using LorneDex.Logger;
 using LorneDex.Logger.Appends;
 using LorneDex.Logger.Log;
@@ -36,6 +37,35 @@ namespace NetExpressUpdater.Tests
             return File.Exists(arquivo) ? File.ReadAllText(arquivo) : "";
         }
 
+        private class AppenderDeNiveis : IAppender
+        {
+            public String Niveis = "";
+            public bool Append(String log) { return true; }
+            public bool Append(SLogInfo log) { Niveis += log.GetLevelString() + " "; return true; }
+            public void Renew() { }
+        }
+
+        private class Processo : ThreadProcesso
+        {
+            public Processo() { timeWait = 10; }
+            protected override void Processar() { }
+        }
+
+        private class Fila : SLogQueue
+        {
+        }
+
+        private class Gravador : SLogQueueGravador
+        {
+            public Gravador(String arquivo, long maxSizeLogMB) : base(new Fila())
+            {
+                NomeArquivoLog = arquivo;
+                MaxSizeLogMB = maxSizeLogMB;
+            }
+
+            public void Passar() { Processar(); }
+        }
+
         [Fact]
         public void GravaNoArquivoSoAsLinhasNoNivelOuAcima()
         {
@@ -51,6 +81,53 @@ namespace NetExpressUpdater.Tests
             Assert.Contains("Classe: [LorneDexTests] - Função: [Teste]", texto);
             Assert.Contains("linha-warn", texto);
             Assert.DoesNotContain("linha-info", texto);
+        }
+
+        [Fact]
+        public void FileAppenderGravaNoProprioArquivoComONivelDeCadaMensagem()
+        {
+            String arquivo = Path.Combine(_pasta, "direto.log");
+            AppenderDeNiveis niveis = new AppenderDeNiveis();
+            SLogger logger = new SLogger(new FileAppender(arquivo)) { Level = SLogLevel.DEBUG };
+            logger.AddAppender(niveis);
+
+            new SLogInfo(logger, this).Log("linha-direta", SLogLevel.ERROR);
+
+            Assert.Contains("linha-direta", File.ReadAllText(arquivo));
+            Assert.Equal("ERROR ", niveis.Niveis);
+        }
+
+        [Fact]
+        public void StopEncerraAThreadMesmoPausada()
+        {
+            Processo processo = new Processo();
+            processo.Start();
+            Thread.Sleep(100);
+            processo.Pause();
+            Thread.Sleep(100);
+            processo.Stop();
+            for (int i = 0; i < 100 && processo.IsRunning; i++)
+                Thread.Sleep(50);
+            Boolean rodando = processo.IsRunning;
+            processo.Play();
+            Assert.False(rodando);
+        }
+
+        [Fact]
+        public void LimiteTotalApagaOsLogsMaisAntigosAteCaberNele()
+        {
+            String[] nomes = { "app20250101.log", "app20250102.log", "app20250103_1.log", "app.log" };
+            for (int i = 0; i < nomes.Length; i++)
+            {
+                File.WriteAllBytes(Path.Combine(_pasta, nomes[i]), new Byte[1024 * 1024]);
+                File.SetLastWriteTime(Path.Combine(_pasta, nomes[i]), DateTime.Now.AddSeconds(i - nomes.Length));
+            }
+
+            new Gravador(Path.Combine(_pasta, "app.log"), 2).Passar();
+
+            Assert.Equal(2, Directory.GetFiles(_pasta).Length);
+            Assert.True(File.Exists(Path.Combine(_pasta, "app20250103_1.log")));
+            Assert.True(File.Exists(Path.Combine(_pasta, "app.log")));
         }
 
         [Fact]

@@ -102,6 +102,11 @@ namespace LorneDex.Logger {
         }
 
         /// <summary>
+        /// Nível da mensagem gravada por último.
+        /// </summary>
+        private SLogLevel level;
+
+        /// <summary>
         /// Exceção que pode ter causado a mensagem do log.
         /// </summary>
         /// <value>
@@ -193,6 +198,7 @@ namespace LorneDex.Logger {
 			// message of earlier calls.
 			Time = DateTime.Now;
 			Mensagem = mensagem;
+			this.level = level;
 			try {
 				switch(level) {
 					case SLogLevel.DEBUG :
@@ -235,8 +241,8 @@ namespace LorneDex.Logger {
         /// <returns></returns>
         public string GetLevelString() {
             String levelString="";
-            // Reports the logger's configured level, not the level of any single message.
-            switch (this.Logger.Level) {
+            // Reports the level of the message being logged.
+            switch (this.level) {
                 case SLogLevel.DEBUG:
                     levelString = "DEBUG";
                     break;

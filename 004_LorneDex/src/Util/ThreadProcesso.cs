@@ -107,6 +107,7 @@ namespace LorneDex.Util {
 				// Set inside the lock before the thread starts, so a second Start call made right
 				// away returns instead of creating another thread.
 				IsRunning = true;
+				continuar = true;
 				thr = new Thread(new ThreadStart(Run));
 				thr.Start();
 			}
@@ -118,11 +119,10 @@ namespace LorneDex.Util {
         public void Run()
 		{
 			IsRunning = true;
-			continuar = true;
 			do
 			{
 				// While paused, Processar is not called; the loop polls every 10 ms until Play
-				// clears the flag.
+				// clears the flag or Stop ends the thread.
 				if(pause)
 				{
 					do
@@ -133,7 +133,7 @@ namespace LorneDex.Util {
 						}							
 						catch(Exception e) { }
 					}
-					while(pause);
+					while(pause && continuar);
 				}
 				// Any exception thrown by Processar leaves Run, ends the thread and leaves
 				// IsRunning true, so Start will not restart it.

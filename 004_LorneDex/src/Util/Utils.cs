@@ -20,9 +20,9 @@ namespace LorneDex.Util {
         /// <returns>O novo nome do arquivo ou o próprio se não tiver sido alterado</returns>
         public static string ColocarDataNomeArquivo(String nomeArquivo) {
             // Everything after the last dot is treated as the extension; a name without a dot
-            // yields the whole name as both base and extension.
+            // has none.
             String[] tokens = nomeArquivo.Split('.');
-            String extensao = tokens[tokens.Length - 1];
+            String extensao = tokens.Length > 1 ? "." + tokens[tokens.Length - 1] : "";
 
             String nomeNovo = tokens[0];
             // Rejoins the middle tokens so that only the last dot separates the date from the
@@ -52,7 +52,7 @@ namespace LorneDex.Util {
                 nomeNovo = nomeNovo + tokenDia;
             }
 
-            nomeNovo = nomeNovo + "." + extensao;
+            nomeNovo = nomeNovo + extensao;
             // If the rename fails, for example because the dated file already exists, the caller
             // keeps using the original name.
             if (!AlterarNomeArquivo(nomeArquivo, nomeNovo)) {
@@ -100,14 +100,14 @@ namespace LorneDex.Util {
 				// The suffix is always built from the original name, so each try replaces the
 				// previous number instead of stacking it.
 				String[] tokens = nomeArquivo.Split('.');
-				String extensao = tokens[tokens.Length - 1];
+				String extensao = tokens.Length > 1 ? "." + tokens[tokens.Length - 1] : "";
 
 				nomeNovo = tokens[0];
 				for (int i = 1; i < tokens.Length-1; i++) {
 					nomeNovo = nomeNovo + "." + tokens[i];
 				}
 
-				nomeNovo = nomeNovo + "_" + numeroArquivo +"." + extensao;
+				nomeNovo = nomeNovo + "_" + numeroArquivo + extensao;
 				numeroArquivo ++;
 			}
 		}

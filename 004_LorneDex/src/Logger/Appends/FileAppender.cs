@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using LorneDex.Logger.Log;
 using LorneDex.Util;		
 
@@ -21,19 +22,17 @@ namespace LorneDex.Logger.Appends {
         /// </summary>
         /// <param name="nomeArquivo">Nome do arquivo que deve receber os logs.</param>
         public FileAppender(String nomeArquivo) {
-            // The name is resolved only once, here, but is not used afterwards because Append
-            // sends every line to the shared queue.
             this.nomeArquivo = AnalisarArquivo(nomeArquivo);
         }
         /// <summary>
-        /// Método que dá append na fila do gravador.
+        /// Método que dá append no arquivo, abrindo-o a cada linha.
         /// </summary>
         /// <param name="log">Log.</param>
         /// <returns>Se fez append.</returns>
         public override bool Append(String log) {
-            // Lines go to the shared queue, so they are written only while some SLogQueueGravador
-            // instance is draining it.
-            SLogQueue.Instance.Add(log);
+            using (StreamWriter saida = new StreamWriter(nomeArquivo, true, Encoding.Default)) {
+                saida.WriteLine(log);
+            }
             return true;
         }
         /// <summary>

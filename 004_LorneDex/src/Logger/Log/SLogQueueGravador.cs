@@ -196,6 +196,10 @@ namespace LorneDex.Logger.Log {
 					}
 					Utils.ValidarCaminho(Directory.GetParent(NomeArquivoLog).FullName);
 				}
+				finally
+				{
+					arq_saida.Close();
+				}
 			}
 		}
         /// <summary>
@@ -259,20 +263,20 @@ namespace LorneDex.Logger.Log {
 			if (arquivo.Exists) {
 				// The limit is in MB, e.g. 100 gives 104,857,600 bytes.
 				if (arquivo.Length > maxFileSize * 1024 * 1024) {
-					// Assumes exactly one dot in the name; tokens[1] is the text after the first
-					// dot.
-					string[] tokens = nomeArquivo.Split('.');
+					// tokens[0] is the path without the extension; tokens[1] is the extension with
+					// its dot, or empty.
+					string[] tokens = { nomeArquivo.Substring(0, nomeArquivo.Length - Path.GetExtension(nomeArquivo).Length), Path.GetExtension(nomeArquivo) };
 					int cont = 1;
 					// Looks for the first free counter, e.g. "app20240305_1.log", then "_2", and
 					// so on.
 					while(true) {
-						FileInfo f = new FileInfo(tokens[0] + Util.Utils.GetDataAtualArquivo(nomeArquivo) + "_" + cont + "." +tokens[1]);
+						FileInfo f = new FileInfo(tokens[0] + Util.Utils.GetDataAtualArquivo(nomeArquivo) + "_" + cont + tokens[1]);
 						if (!f.Exists) {
 							break;
 						}
 						cont ++;
 					}
-					Util.Utils.AlterarNomeArquivo(nomeArquivo, tokens[0] + Util.Utils.GetDataAtualArquivo(nomeArquivo) + "_" + cont + "." +tokens[1]);
+					Util.Utils.AlterarNomeArquivo(nomeArquivo, tokens[0] + Util.Utils.GetDataAtualArquivo(nomeArquivo) + "_" + cont + tokens[1]);
 				}
 			}
 		}
@@ -325,7 +329,7 @@ namespace LorneDex.Logger.Log {
 				FileInfo arquivoACancelar = null;
 				// Counts every file, subdirectories included, whose name starts with the log base
 				// name, so rotated and dated copies add to the total.
-				FileInfo[] fileInfoArray = dirInfo.GetFiles(logName.Split('.')[0] + ".*", SearchOption.AllDirectories);
+				FileInfo[] fileInfoArray = dirInfo.GetFiles(logName.Split('.')[0] + "*", SearchOption.AllDirectories);
 				long somatorioTamanhoArquivos = 0;
 				foreach (FileInfo fileInfo in fileInfoArray) {
 					// Each file is rounded down to whole MB, so files under 1 MB add nothing to
@@ -340,12 +344,10 @@ namespace LorneDex.Logger.Log {
 						arquivoACancelar = fileInfo;
 					}
 				}
-				// Deletes only the oldest file and checks again; the recursion passes half of the
-				// field value, so a 2048 MB limit becomes 1024 on the second check and stays
-				// there.
+				// Deletes only the oldest file and checks again with the same limit.
 				if (somatorioTamanhoArquivos > maxSizeLogMB) {
 					arquivoACancelar.Delete();
-					CleanBigFilesSize(nomeArquivoLog, this.maxSizeLogMB/2);
+					CleanBigFilesSize(nomeArquivoLog, maxSizeLogMB);
 				}
 			}
         }
