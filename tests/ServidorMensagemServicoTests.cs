@@ -63,7 +63,7 @@ namespace NetExpressUpdater.Tests
         [Fact]
         public void JavaEmbarcadoLigaEDesliga()
         {
-            // Os nomes das chaves são os ids que o stand-in de ResourceStrings devolve.
+            // Os nomes das chaves e do arquivo de política são os ids que o stand-in de ResourceStrings devolve.
             String wow = ResourceStrings.ReadString(Environment.Is64BitOperatingSystem ? 3885 : 1141);
             String java = wow + ResourceStrings.ReadString(7932);
             String fornecedor = wow + ResourceStrings.ReadString(14862);
@@ -75,9 +75,11 @@ namespace NetExpressUpdater.Tests
             AtivacaoJavaEmbarcadoData data = new AtivacaoJavaEmbarcadoData { AppDataPath = _pasta + "/AppData/", DadosNetExpressPath = _pasta + "/Dados" };
             Directory.CreateDirectory(data.DadosNetExpressPath);
             Environment.CurrentDirectory = _pasta;
+            File.WriteAllText(ResourceStrings.ReadString(12598), "original");
 
-            using (ClienteTcp cliente = new ClienteTcp(PortaServico, 175).Enviar(data))
-                Assert.Equal(1, cliente.Stream.ReadByte());
+            for (int i = 0; i < 2; i++)
+                using (ClienteTcp cliente = new ClienteTcp(PortaServico, 175).Enviar(data))
+                    Assert.Equal(1, cliente.Stream.ReadByte());
             Assert.True(RegistryUtilities.Instance.IsChavesVersaoJavaEmbarcado());
             Assert.Empty(Registry.LocalMachine.OpenSubKey(java).GetSubKeyNames());
             Assert.Equal("/opt/jre", Registry.LocalMachine.OpenSubKey(fornecedor + @"\" + ResourceStrings.ReadString(9374) + @"\1.8").GetValue("JavaHome"));
@@ -87,6 +89,7 @@ namespace NetExpressUpdater.Tests
                 Assert.Equal(1, cliente.Stream.ReadByte());
             Assert.False(RegistryUtilities.Instance.IsChavesVersaoJavaEmbarcado());
             Assert.Contains(plugin, Registry.LocalMachine.OpenSubKey(plugins).GetSubKeyNames());
+            Assert.Equal("original", File.ReadAllText(ResourceStrings.ReadString(12598)));
         }
 
         [Fact]

@@ -83,6 +83,7 @@ namespace NetExpressUpdaterUtil.Utils
                     {
                         CreateInternetExplorerPluginProcessAssociatedKey(ResourceStrings.ReadString(1141));
                     }
+                    jLocalMachineMozillaPluginsKey.Close();
                 }
                 else
                 {
@@ -93,6 +94,7 @@ namespace NetExpressUpdaterUtil.Utils
                         jLocalMachineSoftwareKey = Registry.LocalMachine.CreateSubKey(_strWow64Software + ResourceStrings.ReadString(3928));
                         jLocalMachineSoftwareKey.Close();
                     }
+                    jLocalMachineSoftwareKey.Close();
                     CreateOrDeleteMozillaJavaRuntimes();
                     if (_bAtivarExtensao)
                     {
@@ -169,8 +171,10 @@ namespace NetExpressUpdaterUtil.Utils
                     // If the chosen version key has no such value, runtimePath is null. The
                     // concatenation below then writes only the suffix.
                     String runtimePath = (String)JreKeyCurrentVersion.GetValue(ResourceStrings.ReadString(4250));
+                    JreKeyCurrentVersion.Close();
                     CreateOrDeleteMozillaJavaRuntimes(versao, runtimePath);
                 }
+                jJavaRuntimeKey.Close();
             }
         }
 
@@ -191,6 +195,7 @@ namespace NetExpressUpdaterUtil.Utils
                     jPluginsKey.DeleteSubKeyTree(strSubKeyName);
                 }
             }
+            jPluginsKey.Close();
 
             RegistryKey jLocalMachineSoftwareKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(3928), true);
             if (jLocalMachineSoftwareKey == null)
@@ -207,6 +212,7 @@ namespace NetExpressUpdaterUtil.Utils
             if (jJavaPluginKey != null)
             {
                 jLog.Log(ResourceStrings.ReadString(4459), SLogLevel.DEBUG);
+                jJavaPluginKey.Close();
                 jLocalMachineSoftwareKey.DeleteSubKeyTree(ResourceStrings.ReadString(4372) + versao);
             }
             jLog.Log(ResourceStrings.ReadString(4607), SLogLevel.DEBUG);
@@ -266,6 +272,7 @@ namespace NetExpressUpdaterUtil.Utils
                     jPluginsKey.DeleteSubKeyTree(strSubKeyName);
                 }
             }
+            jPluginsKey.Close();
 
             RegistryKey jLocalMachineSoftwareKey = Registry.LocalMachine.OpenSubKey(_strWow64Software + ResourceStrings.ReadString(3928), true);
             if (jLocalMachineSoftwareKey == null)
@@ -280,6 +287,7 @@ namespace NetExpressUpdaterUtil.Utils
             if (jLocalMachineMozillaKey != null)
             {
                 jLog.Log(ResourceStrings.ReadString(4459), SLogLevel.DEBUG);
+                jLocalMachineMozillaKey.Close();
                 jLocalMachineSoftwareKey.DeleteSubKeyTree(ResourceStrings.ReadString(6654));
             }
             jLog.Log(ResourceStrings.ReadString(4607), SLogLevel.DEBUG);
@@ -792,12 +800,11 @@ namespace NetExpressUpdaterUtil.Utils
             jLog.Log(ResourceStrings.ReadString(12583), SLogLevel.INFO);
 
             String strSysRootGpEditMscPath = strSystemRootPath + ResourceStrings.ReadString(12598);
-            // The existing file is renamed with a backup suffix, not copied. If a file with that
-            // backup name already exists, File.Move throws and the rest of the method does not
-            // run.
+            // The existing file is renamed with a backup suffix, not copied. If a backup from an
+            // earlier run already exists, it is kept and the current file is deleted.
             MakeFileBackUp(strSysRootGpEditMscPath);
-            // Failures while writing this file are caught and logged at INFO level only. Execution
-            // continues with the per-user policy file.
+            // Failures while writing this file are logged and passed on, so the per-user policy
+            // file is not written and the activation reports the failure.
             try
             {
                 jLog.Log(ResourceStrings.ReadString(12689), SLogLevel.INFO);
@@ -841,6 +848,7 @@ namespace NetExpressUpdaterUtil.Utils
             catch (Exception ex)
             {
                 jLog.Log(ResourceStrings.ReadString(13320) + ex.ToString(), SLogLevel.INFO);
+                throw;
             }
 
             String strUserRegistryPolPath = strSystemRootPath + ResourceStrings.ReadString(13343);
@@ -875,7 +883,14 @@ namespace NetExpressUpdaterUtil.Utils
         {
             if (File.Exists(caminho))
             {
-                File.Move(caminho, caminho + ResourceStrings.ReadString(13733));
+                if (File.Exists(caminho + ResourceStrings.ReadString(13733)))
+                {
+                    File.Delete(caminho);
+                }
+                else
+                {
+                    File.Move(caminho, caminho + ResourceStrings.ReadString(13733));
+                }
             }
         }
 
@@ -915,7 +930,7 @@ namespace NetExpressUpdaterUtil.Utils
                     jLog.Log(ResourceStrings.ReadString(14349), SLogLevel.DEBUG);
                     foreach (String valueName in jChaveOrigin.GetValueNames())
                     {
-                        var value = jChaveOrigin.GetValue(valueName);
+                        var value = jChaveOrigin.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                         var kind = jChaveOrigin.GetValueKind(valueName);
                         jChaveDestino.SetValue(valueName, value, kind);
                     }
@@ -1211,7 +1226,7 @@ namespace NetExpressUpdaterUtil.Utils
         {
             foreach (var valueName in srcKey.GetValueNames())
             {
-                var value = srcKey.GetValue(valueName);
+                var value = srcKey.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                 var kind = srcKey.GetValueKind(valueName);
                 destKey.SetValue(valueName, value, kind);
             }
