@@ -448,22 +448,15 @@ namespace NetExpressUpdaterServerMessage.Tcp
                     else
                     {
                         log.Log("Erro na validação do pacote de atualização.", SLogLevel.FATAL);
-                        FeedbackObj feedback = new FeedbackObj(iData.Identity);
-                        feedback.Tipo = FeedbackObj.TipoAcao.ERROR;
-                        feedback.Erro.Texto = "Pacote de atualização inválido";
-
                         log.Log("Enviando o feedback do erro. Identity: " + iData.Identity, SLogLevel.FATAL);
-                        this.EnqueueStatusInstalacao(feedback);
+                        this.EnviarInformacaoErro(iData.Identity, "Pacote de atualização inválido");
                     }
                 }
             }
             catch (Exception ex)
             {
                 log.Log("Erro na execução do instalador \"" + iData.Caminho + "\".", SLogLevel.FATAL, ex);
-                FeedbackObj feedback = new FeedbackObj(iData.Identity);
-                feedback.Tipo = FeedbackObj.TipoAcao.ERROR;
-                feedback.Erro.Texto = "Erro na execução do instalador";
-                this.EnqueueStatusInstalacao(feedback);
+                this.EnviarInformacaoErro(iData.Identity, "Erro na execução do instalador");
             }
         }
 
@@ -483,6 +476,15 @@ namespace NetExpressUpdaterServerMessage.Tcp
             feedback.Tipo = FeedbackObj.TipoAcao.CLOSE;
             feedback.Progresso.Mensagem = mensagem;
             feedback.Progresso.Progresso = 100;
+
+            this.EnqueueStatusInstalacao(feedback);
+        }
+
+        private void EnviarInformacaoErro(Int32 identity, String texto)
+        {
+            FeedbackObj feedback = new FeedbackObj(identity);
+            feedback.Tipo = FeedbackObj.TipoAcao.ERROR;
+            feedback.Erro.Texto = texto;
 
             this.EnqueueStatusInstalacao(feedback);
         }
