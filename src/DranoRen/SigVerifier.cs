@@ -29,15 +29,13 @@ namespace DranoRen
                         bytesRead = input.Read(buffer, 0, (int)(pos - offsetNext));
                     }
 
-                    Byte[] bufferDecodificado = new Byte[3072];
-
                     // Each chunk is decoded alone, so every chunk read must hold whole
                     // four-character Base64 groups; 4096 and the remainder up to pos keep that
                     // only when the content length is a multiple of four and has no line breaks.
                     while (bytesRead > 0 && (pos - offsetNext) >= 0)
                     {
                         offsetNext = offsetNext + bytesRead;
-                        bufferDecodificado = Convert.FromBase64String(System.Text.Encoding.ASCII.GetString(buffer, 0, bytesRead));
+                        Byte[] bufferDecodificado = Convert.FromBase64String(Encoding.ASCII.GetString(buffer, 0, bytesRead));
                             
                         output.Write(bufferDecodificado, 0, bufferDecodificado.Length);
 
@@ -75,13 +73,10 @@ namespace DranoRen
             {
                 try
                 {
-                    String str = "<RSAKeyValue><Modulus>pHXBKIz9n3Gvqa3UEKNJ81zvOf5/rPiIeck4rm85wSu0PoNUyHv7H8AuRi71uqGf0rBYscttOo7HAJ71rWrnNfA3gKmfkVkn0K99mQccbt7wjrU+Jz/tR7XKAxSSteaFJzuEPsHuCXbQxPVxWsvoO5R0AZS3dHVFxQWzNlbUsXDwZJR+RgQFU0ALQClTblV6deTUkeabh94lSDpmmYZ5C1Bmt84R3S3nD9bSe7NbU2jDRB4WdLU3Ccsz59ubKYxLDAIYpW+GAyo+r7atKNOeY8JTYJ9cTsAoaQSxH8Wny6sMejjfP73/Or5m9DuDwZFz9E0Vqx9uKq1FcoWPpY0Y0Q==</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
-
-                    publicRsa.FromXmlString(str);
+                    publicRsa.FromXmlString("<RSAKeyValue><Modulus>pHXBKIz9n3Gvqa3UEKNJ81zvOf5/rPiIeck4rm85wSu0PoNUyHv7H8AuRi71uqGf0rBYscttOo7HAJ71rWrnNfA3gKmfkVkn0K99mQccbt7wjrU+Jz/tR7XKAxSSteaFJzuEPsHuCXbQxPVxWsvoO5R0AZS3dHVFxQWzNlbUsXDwZJR+RgQFU0ALQClTblV6deTUkeabh94lSDpmmYZ5C1Bmt84R3S3nD9bSe7NbU2jDRB4WdLU3Ccsz59ubKYxLDAIYpW+GAyo+r7atKNOeY8JTYJ9cTsAoaQSxH8Wny6sMejjfP73/Or5m9DuDwZFz9E0Vqx9uKq1FcoWPpY0Y0Q==</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>");
                     inFile = new System.IO.FileStream(fileInputPath, System.IO.FileMode.Open, FileAccess.Read);
 
                     FileInfo file = new FileInfo(fileInputPath);
-                    long fileSize = file.Length;
 
                     // Only the last 4096 bytes are scanned, so the separator and signature must
                     // fit inside them.
@@ -96,19 +91,19 @@ namespace DranoRen
                     // so pos ends as the byte length of the Base64 content.
                     long pos = file.Length > 4096 ? (file.Length - 4096) : 0;
 
-                    bool flag = false;
-                    int bytePromeiro = inFile.ReadByte();
-                    while (bytePromeiro != -1)
+                    bool lendoAssinatura = false;
+                    int byteLido = inFile.ReadByte();
+                    while (byteLido != -1)
                     {
-                        char caractere = Convert.ToChar(bytePromeiro);
+                        char caractere = Convert.ToChar(byteLido);
                         if (caractere == '|')
                         {
                             // The first '|' starts the signature; a second '|' empties it, which
                             // makes the method return false.
-                            if (!flag)
+                            if (!lendoAssinatura)
                             {
-                                flag = true;
-                                bytePromeiro = inFile.ReadByte();
+                                lendoAssinatura = true;
+                                byteLido = inFile.ReadByte();
                                 continue;
                             }
                             else
@@ -118,7 +113,7 @@ namespace DranoRen
                             }
                         }
 
-                        if (flag)
+                        if (lendoAssinatura)
                         {
                             sig += caractere.ToString();
                         }
@@ -126,7 +121,7 @@ namespace DranoRen
                         {
                             pos++;
                         }
-                        bytePromeiro = inFile.ReadByte();
+                        byteLido = inFile.ReadByte();
                     }
                     inFile.Close();
 
@@ -139,11 +134,11 @@ namespace DranoRen
                         DecodeFile(fileInputPath, pos, fileOutputPath);
 
                         //Extraindo o Hash do Arquivo Decodificado
-                        SHA256Managed Hash = new SHA256Managed();
+                        SHA256Managed hash = new SHA256Managed();
                         // The hash is taken over the decoded output file, not the Base64 text, so
                         // the signer must hash the raw content.
                         inFile = new System.IO.FileStream(fileOutputPath, FileMode.Open, FileAccess.Read);
-                        Byte[] hashValue = Hash.ComputeHash(inFile);
+                        Byte[] hashValue = hash.ComputeHash(inFile);
                         inFile.Close();
 
                         //Verificando a Assinatura no Hash do Arquivo Decodificado
