@@ -73,7 +73,7 @@ namespace NetExpressUpdaterServerMessage.Tcp
 
             if (this.IsExists())
             {
-                if (this.GetServiseStatus() != StartupType.AUTOMATIC)
+                if (this.GetStartupType() != StartupType.AUTOMATIC)
                 {
                     ManagementPath path = new ManagementPath("Win32_Service.Name='" + this.serviceName + "'");
                     ManagementObject service = new ManagementObject(path);
@@ -130,7 +130,7 @@ namespace NetExpressUpdaterServerMessage.Tcp
 
         private Boolean IniciarServico()
         {
-            SLogInfo log = new SLogInfo(NetExpressUpdaterLogger.Instance, this) { Funcao = "Escutar" };
+            SLogInfo log = new SLogInfo(NetExpressUpdaterLogger.Instance, this) { Funcao = "IniciarServico" };
             log.Log("Iniciando o processo de comunicação.", SLogLevel.INFO);
 
             try
@@ -153,9 +153,9 @@ namespace NetExpressUpdaterServerMessage.Tcp
             return true;
         }
 
-        private StartupType GetServiseStatus()
+        private StartupType GetStartupType()
         {
-            SLogInfo log = new SLogInfo(NetExpressUpdaterLogger.Instance, this) { Funcao = "GetServiseStatus" };
+            SLogInfo log = new SLogInfo(NetExpressUpdaterLogger.Instance, this) { Funcao = "GetStartupType" };
             log.Log("Buscando o status do serviço do Componente de Segurança.", SLogLevel.INFO);
 
             StartupType status = StartupType.UNKNOWN;

@@ -57,14 +57,14 @@ namespace NetExpressUpdaterServerMessage.Tcp
 
         #region metodos
 
-        public void Iniciar(Boolean flag)
+        public void Iniciar(Boolean aguardar)
         {
             _threadEscuta = new Thread(new ThreadStart(IniciarThread));
 
             _threadEscuta.Start();
 
             // With true the caller waits until the listening thread ends.
-            if (flag)
+            if (aguardar)
                 _threadEscuta.Join();
            
         }

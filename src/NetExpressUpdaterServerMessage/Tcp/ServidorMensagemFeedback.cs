@@ -124,7 +124,7 @@ namespace NetExpressUpdaterServerMessage.Tcp
         public void EnqueueStatusInstalacao(FeedbackObj statusInstalacao)
         {
             SLogInfo log = new SLogInfo(NetExpressUpdaterLogger.Instance, this);
-            log.Funcao = "SetStatusInstalacao";
+            log.Funcao = "EnqueueStatusInstalacao";
 
             lock (this._colecaoFilaStatusInstalacao)
             {
@@ -353,7 +353,7 @@ namespace NetExpressUpdaterServerMessage.Tcp
                                 process.StartInfo.Verb = "runas";
 				
                             //-- Sinal de evento que indica que o instalador finalizou
-                            ManualResetEvent sinalInstaladorCommom = new ManualResetEvent(false);
+                            ManualResetEvent sinalInstaladorFinalizado = new ManualResetEvent(false);
 
                             //-- Quando necessario passar argumentos
                             process.StartInfo.Arguments = "/silent " + iData.Identity;
@@ -365,13 +365,13 @@ namespace NetExpressUpdaterServerMessage.Tcp
                             process.Exited += delegate
                             {
                                 //Indica que o evento ocorreu.
-                                sinalInstaladorCommom.Set();
+                                sinalInstaladorFinalizado.Set();
                             };
 
                             log.Log("Executando o instalador.", SLogLevel.DEBUG);
                             process.Start();
-                            sinalInstaladorCommom.WaitOne(60000);
-                            sinalInstaladorCommom.Reset();
+                            sinalInstaladorFinalizado.WaitOne(60000);
+                            sinalInstaladorFinalizado.Reset();
 
                             this.EnviarInformacaoEncerramento(iData.Identity, "Instalação do Componente de Segurança finalizada!");
                         }
@@ -388,9 +388,6 @@ namespace NetExpressUpdaterServerMessage.Tcp
 
                     log.Log("Encerrando uma atualização ainda pendente, caso exista.", SLogLevel.DEBUG);
                     this.EncerrarProcessoExistente(atualizacaoJaPendente);
-
-                    //-- Em seguida, eh adicionada a extensao ao caminho do executavel para validar a assinatura
-                    atualizacaoJaPendente = iData.Caminho;
 
                     log.Log("Validando o pacote de atualização...", SLogLevel.DEBUG);
                     if (this.ValidarAtualizacao(iData))
