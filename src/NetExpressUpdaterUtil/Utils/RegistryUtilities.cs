@@ -339,9 +339,9 @@ namespace NetExpressUpdaterUtil.Utils
             jKey.Close();
         }
 
-        private void CreateInternetExplorerPluginAssociatedKey(bool parm)
+        private void CreateInternetExplorerPluginAssociatedKey(bool bJavaEmbarcado)
         {
-            String strValue = (parm) ? ResourceStrings.ReadString(6828) : ResourceStrings.ReadString(1526);
+            String strValue = (bJavaEmbarcado) ? ResourceStrings.ReadString(6828) : ResourceStrings.ReadString(1526);
             // OpenSubKey returns null if the vendor key is absent, and SetValue then throws.
             // Callers create that key first (ProcessarInformacoes) or run this only when the
             // marker was found (RemoveJavaRuntimeKeys).
@@ -618,7 +618,7 @@ namespace NetExpressUpdaterUtil.Utils
                 // Runtime keys are written after the Java and plug-in keys have been backed up and
                 // emptied.
                 CreateJavaRuntimeKeys(_strAppDir);
-                CreateorModifyRegistryPolF(data);
+                CreateOrModifyRegistryPolFiles(data);
             }
             catch (Exception ex)
             {
@@ -633,7 +633,7 @@ namespace NetExpressUpdaterUtil.Utils
         /// in directly. Version 6 and later use subfolders of it. Any other major version leaves
         /// the path empty and skips the whole per-user file step.
         /// </summary>
-        private void CreateorModifyRegistryPolF(AtivacaoJavaEmbarcadoData data)
+        private void CreateOrModifyRegistryPolFiles(AtivacaoJavaEmbarcadoData data)
         {
             SLogInfo jLog = new SLogInfo(NetExpressUpdaterLogger.Instance, this);
             jLog.Funcao = ResourceStrings.ReadString(10346);
@@ -707,15 +707,15 @@ namespace NetExpressUpdaterUtil.Utils
                         {
                             if (!Directory.Exists(strGroupPolicyRootPath + ResourceStrings.ReadString(11243)))
                             {
-                                DirectoryInfo dir = Directory.CreateDirectory(strGroupPolicyRootPath + ResourceStrings.ReadString(11243));
+                                Directory.CreateDirectory(strGroupPolicyRootPath + ResourceStrings.ReadString(11243));
                             }
                             if (!Directory.Exists(strGroupPolicyRootPath + ResourceStrings.ReadString(11252)))
                             {
-                                DirectoryInfo dir = Directory.CreateDirectory(strGroupPolicyRootPath + ResourceStrings.ReadString(11252));
+                                Directory.CreateDirectory(strGroupPolicyRootPath + ResourceStrings.ReadString(11252));
                             }
                             if (!Directory.Exists(strGroupPolicyRootPath + ResourceStrings.ReadString(11271)))
                             {
-                                DirectoryInfo dir = Directory.CreateDirectory(strGroupPolicyRootPath + ResourceStrings.ReadString(11271));
+                                Directory.CreateDirectory(strGroupPolicyRootPath + ResourceStrings.ReadString(11271));
                             }
                         }
                     }
@@ -723,15 +723,15 @@ namespace NetExpressUpdaterUtil.Utils
                     {
                         if (!Directory.Exists(strGroupPolicyRootPath + ResourceStrings.ReadString(11243)))
                         {
-                            DirectoryInfo dir = Directory.CreateDirectory(strGroupPolicyRootPath + ResourceStrings.ReadString(11243));
+                            Directory.CreateDirectory(strGroupPolicyRootPath + ResourceStrings.ReadString(11243));
                         }
                         if (!Directory.Exists(strGroupPolicyRootPath + ResourceStrings.ReadString(11252)))
                         {
-                            DirectoryInfo dir = Directory.CreateDirectory(strGroupPolicyRootPath + ResourceStrings.ReadString(11252));
+                            Directory.CreateDirectory(strGroupPolicyRootPath + ResourceStrings.ReadString(11252));
                         }
                         if (!Directory.Exists(strGroupPolicyRootPath + ResourceStrings.ReadString(11271)))
                         {
-                            DirectoryInfo dir = Directory.CreateDirectory(strGroupPolicyRootPath + ResourceStrings.ReadString(11271));
+                            Directory.CreateDirectory(strGroupPolicyRootPath + ResourceStrings.ReadString(11271));
                         }
                     }
                 }
@@ -783,19 +783,19 @@ namespace NetExpressUpdaterUtil.Utils
             if (!Directory.Exists(strSystemRootPath + ResourceStrings.ReadString(11243)))
             {
                 jLog.Log(ResourceStrings.ReadString(12496), SLogLevel.INFO);
-                DirectoryInfo dir = Directory.CreateDirectory(strSystemRootPath + ResourceStrings.ReadString(11243));
+                Directory.CreateDirectory(strSystemRootPath + ResourceStrings.ReadString(11243));
             }
             jLog.Log(ResourceStrings.ReadString(12515), SLogLevel.INFO);
             if (!Directory.Exists(strSystemRootPath + ResourceStrings.ReadString(11252)))
             {
                 jLog.Log(ResourceStrings.ReadString(12530), SLogLevel.INFO);
-                DirectoryInfo dir = Directory.CreateDirectory(strSystemRootPath + ResourceStrings.ReadString(11252));
+                Directory.CreateDirectory(strSystemRootPath + ResourceStrings.ReadString(11252));
             }
             jLog.Log(ResourceStrings.ReadString(12549), SLogLevel.INFO);
             if (!Directory.Exists(strSystemRootPath + ResourceStrings.ReadString(11271)))
             {
                 jLog.Log(ResourceStrings.ReadString(12564), SLogLevel.INFO);
-                DirectoryInfo dir = Directory.CreateDirectory(strSystemRootPath + ResourceStrings.ReadString(11271));
+                Directory.CreateDirectory(strSystemRootPath + ResourceStrings.ReadString(11271));
             }
             jLog.Log(ResourceStrings.ReadString(12583), SLogLevel.INFO);
 
@@ -1087,7 +1087,7 @@ namespace NetExpressUpdaterUtil.Utils
                 // then removes whatever is still left. The key named versionName is kept in place.
                 if (keyName.CompareTo(versionName) != 0)
                 {
-                    bool result = MoveSubKey(jJavaSoftKey, NetExpJreKeyDest, keyName);
+                    MoveSubKey(jJavaSoftKey, NetExpJreKeyDest, keyName);
                 }
             }
             foreach (String keyName in jJavaSoftKey.GetSubKeyNames())
@@ -1123,7 +1123,7 @@ namespace NetExpressUpdaterUtil.Utils
                     subKey.Close();
                     jNetExpJreKeyDest.DeleteSubKeyTree(keyName);
                 }
-                bool result = MoveSubKey(jNetExpJreKeyOri, jNetExpJreKeyDest, keyName);
+                MoveSubKey(jNetExpJreKeyOri, jNetExpJreKeyDest, keyName);
             }
 
             foreach (String valueName in jNetExpJreKeyOri.GetValueNames())
@@ -1167,7 +1167,7 @@ namespace NetExpressUpdaterUtil.Utils
             // The copy is finished before the source is deleted. If the copy throws, the original
             // subtree stays where it was and is not lost. The result is always true; an error
             // surfaces only as an exception.
-            var result = CopyKeyTo(parentKeyOri, parentKeyDest, subKeyName);
+            CopyKeyTo(parentKeyOri, parentKeyDest, subKeyName);
             parentKeyOri.DeleteSubKeyTree(subKeyName);
             return true;
         }
@@ -1176,7 +1176,7 @@ namespace NetExpressUpdaterUtil.Utils
         {
             // The new name is created under the same parent before the old subtree is removed. If
             // both names are the same, the deletion removes the copy as well.
-            var result = CopyKey(parentKey, subKeyName, newSubKeyName);
+            CopyKey(parentKey, subKeyName, newSubKeyName);
             parentKey.DeleteSubKeyTree(subKeyName);
             return true;
         }
