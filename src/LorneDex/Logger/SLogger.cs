@@ -100,8 +100,7 @@ namespace LorneDex.Logger {
         /// <param name="level">Nível do log a ser definido.</param>
         public void SetLevel(String level) {
             // Matching ignores case; unknown names keep the current level.
-            String compL = level.ToUpper();
-            switch (ReturnIndex(compL, "DEBUG", "INFO", "WARN", "ERROR", "FATAL")) {
+            switch (ReturnIndex(level.ToUpper(), "DEBUG", "INFO", "WARN", "ERROR", "FATAL")) {
                 case 0:
                     Level = SLogLevel.DEBUG;
                     break;

@@ -117,7 +117,6 @@ namespace LorneDex.Util {
 		/// </summary>
         /// <returns></returns>
         public static string GetDataAtualArquivo(string nomeArquivo) {
-            FileInfo logFile = new FileInfo(nomeArquivo);
             DateTime now = System.DateTime.Now;
             int year = now.Year;
             int month = now.Month;
@@ -153,7 +152,7 @@ namespace LorneDex.Util {
                 if (Directory.GetParent(path)!=null) {
                     ValidarCaminho(Directory.GetParent(path).FullName);
                 }               
-                DirectoryInfo diretorio = Directory.CreateDirectory(path);
+                Directory.CreateDirectory(path);
             }
         }
     }

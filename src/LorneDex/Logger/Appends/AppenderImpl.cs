@@ -70,8 +70,7 @@ namespace LorneDex.Logger.Appends {
 		/// <param name="dateTime">Data de hoje.</param>
 		/// <returns>String formatada.</returns>
 		private String GetString(DateTime dateTime) {
-			String text = Completar(dateTime.Day) + "/" + Completar(dateTime.Month) + "/" + dateTime.Year + " " + Completar(dateTime.Hour) + ":" + Completar(dateTime.Minute) + ":" + Completar(dateTime.Second) + "." + CompletarMiliSsegundo(dateTime.Millisecond);
-			return text;
+			return Completar(dateTime.Day) + "/" + Completar(dateTime.Month) + "/" + dateTime.Year + " " + Completar(dateTime.Hour) + ":" + Completar(dateTime.Minute) + ":" + Completar(dateTime.Second) + "." + CompletarMilissegundo(dateTime.Millisecond);
 		}
 
 		/// <summary>
@@ -91,7 +90,7 @@ namespace LorneDex.Logger.Appends {
 		/// </summary>
 		/// <param name="num">Número.</param>
 		/// <returns>Número formatado.</returns>
-		private String CompletarMiliSsegundo(int num) {
+		private String CompletarMilissegundo(int num) {
 			// Pads milliseconds to three digits, e.g. 7 gives "007" and 42 gives "042".
 			if (num < 10) {
 				return "00" + num;

@@ -326,7 +326,7 @@ namespace LorneDex.Logger.Log {
 				FileInfo logFile = new FileInfo(nomeArquivoLog);
 				String logName = logFile.Name;
 				DirectoryInfo dirInfo = logFile.Directory;
-				FileInfo arquivoACancelar = null;
+				FileInfo arquivoMaisAntigo = null;
 				// Counts every file, subdirectories included, whose name starts with the log base
 				// name, so rotated and dated copies add to the total.
 				FileInfo[] fileInfoArray = dirInfo.GetFiles(logName.Split('.')[0] + "*", SearchOption.AllDirectories);
@@ -335,18 +335,18 @@ namespace LorneDex.Logger.Log {
 					// Each file is rounded down to whole MB, so files under 1 MB add nothing to
 					// the total.
 					somatorioTamanhoArquivos += fileInfo.Length/(1024*1024);
-					if (arquivoACancelar != null) {
-						if (fileInfo.LastWriteTime < arquivoACancelar.LastWriteTime) {
-							arquivoACancelar = fileInfo;
+					if (arquivoMaisAntigo != null) {
+						if (fileInfo.LastWriteTime < arquivoMaisAntigo.LastWriteTime) {
+							arquivoMaisAntigo = fileInfo;
 						}
 					}
 					else {
-						arquivoACancelar = fileInfo;
+						arquivoMaisAntigo = fileInfo;
 					}
 				}
 				// Deletes only the oldest file and checks again with the same limit.
 				if (somatorioTamanhoArquivos > maxSizeLogMB) {
-					arquivoACancelar.Delete();
+					arquivoMaisAntigo.Delete();
 					CleanBigFilesSize(nomeArquivoLog, maxSizeLogMB);
 				}
 			}
