@@ -45,11 +45,7 @@ namespace NetExpressUpdaterServerMessage.Tcp
 
         #region eventos
 
-        public delegate void IniciadoEventHandler(Object sender, EventArgs e);
-
         public event IniciadoEventHandler Iniciado;
-
-        public delegate void ParadoEventHandler(Object sender, EventArgs e);
 
         public event ParadoEventHandler Parado;
 
